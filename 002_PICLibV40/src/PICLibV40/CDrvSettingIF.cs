@@ -36,6 +36,7 @@ namespace PICLibV40
 
 		public int MediaID
 		{
+			get { return Module1.GetMedia(m_pDrvSetting); }
 			set { Module1.SetMedia(m_pDrvSetting, value); }
 		}
 
@@ -137,12 +138,18 @@ namespace PICLibV40
 
 		public bool Preview
 		{
+			get { return Module1.GetPreview(m_pDrvSetting) == 2; }
 			set
 			{
 				int iValue = 2;
 				if (!value) iValue = 1;
 				Module1.SetPreview(m_pDrvSetting, iValue);
 			}
+		}
+
+		public int RollSizeID
+		{
+			set { Module1.SetRollSize(m_pDrvSetting, value); }
 		}
 
 		public int HDDOption
