@@ -281,39 +281,19 @@ namespace CalroVik
             // logged, and startup then stops with message E05.
             var filenames = new[]
             {
-                "ACE.dll",
-                "AdobePDFL.dll",
-                "AdobeXMP.dll",
-                "AGM.dll",
-                "ARE.dll",
-                "AXE8SharedExpat.dll",
-                "BIB.dll",
-                "BIBUtils.dll",
-                "CoolType.dll",
-                "icucnv40.dll",
-                "icudt40.dll",
-                "JP2KLib.dll",
                 "Mivolix.APDFLCLR.dll",
-                "Mivolix.APDFLW32.dll",
+                "PdfSharp.dll",
                 "PICLib32V40.dll",
-                "PICSDK3W32.dll",
+                "PICSDK.ini",
                 "GongSolutions.WPF.DragDrop.dll",
                 "log4net.dll",
-                "CommonServiceLocator.dll",
                 "Microsoft.Expression.Interactions.dll",
                 "Newtonsoft.Json.dll",
                 "Prism.dll",
                 "Prism.Wpf.dll",
                 "ReactiveProperty.dll",
-                "ReactiveProperty.NET46.dll",
-                "Shell32.Win7.x86.dll",
-                "Shell32.Win8.x86.dll",
-                "Shell32.Win10.x86.dll",
-                "System.Reactive.Core.dll",
-                "System.Reactive.Interfaces.dll",
-                "System.Reactive.Linq.dll",
-                "System.Reactive.PlatformServices.dll",
-                "System.Reactive.Windows.Threading.dll",
+                "ReactiveProperty.Core.dll",
+                "System.Reactive.dll",
                 "System.Windows.Interactivity.dll",
             };
 
@@ -343,7 +323,7 @@ namespace CalroVik
             }
             else
             {
-                ShowMessage.Show(MainWindow, MessageIds.E07, (-1).ToString());
+                ShowMessage.Show(MainWindow, MessageIds.E07, new[] { (-1).ToString() });
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 
-using CalroVik.Models.PicSetting;
+using static CalroVik.Models.PicSetting;
 
 namespace CalroVik.Converters
 {

@@ -211,9 +211,9 @@ namespace CalroVik.Models
         /// <summary>
         /// メインウィンドウの LoadイベントからViewのロード、リサイズなどのイベントを管理するためのステータス
         /// </summary>
-        private MainWindowLoadStatus currentWindowLoadStatus = MainWindowLoadStatus.BeingLoaded;
+        private MainWindowLoadStatus currentWindowLoadStatus = MainWindowLoadStatus.Loading;
         /// <summary>
-        /// Starts as BeingLoaded. Later stages are set from outside as the main window's loading
+        /// Starts as Loading. Later stages are set from outside as the main window's loading
         /// and resizing progress.
         /// </summary>
         public MainWindowLoadStatus CurrentMainWindowLoadStatus

@@ -7,7 +7,7 @@ namespace CalroVik.Models
         /// </summary>
         /// <param name="filePath">ファイルパス</param>
         /// <returns>ファイル種別</returns>
-        public static FileType GetFileType(string filePath)
+        public static FileType GetFileType(this string filePath)
         {
             // The match is case-insensitive. Any other extension, or a path with no extension,
             // gives Unsupported.

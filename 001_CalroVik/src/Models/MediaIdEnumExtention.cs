@@ -10,13 +10,13 @@ namespace CalroVik.Models
     /// Maps MediaId values to localized display names and to physical sizes in millimetres, and
     /// matches dimensions back to a MediaId.
     /// </summary>
-    class MediaIdEnumExtention
+    static class MediaIdEnumExtention
     {
         /// <summary>
         /// Every value handled here needs a matching resource string; values with no case,
         /// including MediaId.Unknown, fall through to the exception below.
         /// </summary>
-        public static string GetMediaIdString(MediaId enumValue)
+        public static string GetMediaIdString(this MediaId enumValue)
         {
             switch (enumValue)
             {
@@ -77,7 +77,7 @@ namespace CalroVik.Models
         /// <summary>
         /// 用紙サイズを取得します。
         /// </summary>
-        public static Size GetMediaSize(MediaId mediaId)
+        public static Size GetMediaSize(this MediaId mediaId)
         {
             // An id missing from mediaSizeDic, such as MediaId.Unknown, is logged and the
             // KeyNotFoundException is rethrown to the caller.
@@ -96,7 +96,7 @@ namespace CalroVik.Models
         /// <summary>
         /// mm単位で目標サイズを指定したときに、最も近い用紙サイズを返します。
         /// </summary>
-        public static MediaId GetMatchedMediaId(Size targetSize)
+        public static MediaId GetMatchedMediaId(this Size targetSize)
         {
             // The first entry within tolerance wins, so the special cases below decide between
             // entries whose sizes overlap.

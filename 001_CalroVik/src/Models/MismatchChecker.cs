@@ -1,6 +1,5 @@
 using CalroVik.Commons;
 using CalroVik.Utils;
-using PICLib32V40;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -419,7 +418,7 @@ namespace CalroVik.Models
             }
 
             #region 印刷カウントに設定されているLayoutのサイズを取得する
-            if (preset.Layout == PicSetting.LayoutEnum.SelectedMedia)
+            if (preset.Layout == PicSetting.LayoutEnum.OriginalSize)
             {
                 if (pageItem.MediaId.Value != MediaId.Unknown)
                 {

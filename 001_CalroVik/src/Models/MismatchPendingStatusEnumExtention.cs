@@ -8,7 +8,7 @@ namespace CalroVik.Models
     /// </summary>
     public static class MismatchPendingStatusEnumExtention
     {
-        public static string GetString(MismatchPendingStatus enumValue)
+        public static string GetString(this MismatchPendingStatus enumValue)
         {
             switch (enumValue)
             {

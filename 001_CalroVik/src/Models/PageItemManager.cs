@@ -118,7 +118,7 @@ namespace CalroVik.Models
                 currentPageItem.ImageInfo.DpiX = dpiX;
                 currentPageItem.ImageInfo.DpiY = dpiY;
                 // A resolution unit of 3 means centimetres. Any other value is treated as inches.
-                currentPageItem.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInfomation.ResolutionUnitType.cm : PageItem.ImageInfomation.ResolutionUnitType.Inch;
+                currentPageItem.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
                 currentPageItem.ImageInfo.Orientation = Orientation;
                 // Pixels divided by DPI gives inches, which are then converted to mm. For example,
                 // 2480 / 300 = 8.267 in, which is about 210 mm. A DPI of 0 would throw

@@ -410,6 +410,21 @@ namespace CalroVik.Models
         }
 
         /// <summary>
+        /// The active printer's queue, with a job ticket made from the driver's current DEVMODE,
+        /// so that a document written to it prints with the settings the driver holds.
+        /// </summary>
+        public PrintQueue GetPrintQueue()
+        {
+            var queue = new LocalPrintServer().GetPrintQueue(this.ActivePrinter);
+            using (var converter = new System.Printing.Interop.PrintTicketConverter(queue.FullName, queue.ClientPrintSchemaVersion))
+            {
+                queue.CurrentJobSettings.CurrentPrintTicket = converter.ConvertDevModeToPrintTicket(this.GetDevMode());
+            }
+
+            return queue;
+        }
+
+        /// <summary>
         /// Pushes the stored selections to the driver again, in the same order CopyTo uses. PS
         /// unit, print pending and user sizes are not reapplied, and the result is always true.
         /// </summary>
@@ -1398,7 +1413,7 @@ namespace CalroVik.Models
                 {
                     int id = 0;
                     int enlarge = 0;
-                    var src = this._drvSpec.ToSourceID(srcId, ref id, ref enlarge);
+                    var src = this._drvSpec.ToSourceID(srcId, out id, out enlarge);
 
                     //PIC_COLORMANAGEMENTEX_EPB_LUT(標準設定)を使うと印刷時のメディア設定でPSが出力できない
                     //標準設定時に使われるPIC_COLORMANAGEMENTEX_GRPH_LUTに固定する
@@ -2517,7 +2532,7 @@ namespace CalroVik.Models
                         int width = 0;
                         bool isEnabled = false;
 
-                        this._drvSpec.ToPageSizeName(id, ref height, ref width, ref isEnabled);
+                        this._drvSpec.ToPageSizeName(id, out height, out width, out isEnabled);
                         var pageSize = new PageSizeType
                         {
                             Name = pageSizeName,
@@ -2679,7 +2694,7 @@ namespace CalroVik.Models
             int sourceEnlarge = 0;
             foreach (var sourceName in this._drvSpec.SourceList)
             {
-                var source = this._drvSpec.ToSourceID(sourceName, ref sourceAttr, ref sourceEnlarge);
+                var source = this._drvSpec.ToSourceID(sourceName, out sourceAttr, out sourceEnlarge);
                 if (this._displayableSourceIds.Contains(source))
                 {
                     if ((this._activeLayout != LayoutEnum.RollPaperShort

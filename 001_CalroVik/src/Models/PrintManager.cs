@@ -522,8 +522,8 @@ namespace CalroVik.Models
                 item.ImageInfo.OrgSize = orgSize;
                 item.ImageInfo.DpiX = dpiX;
                 item.ImageInfo.DpiY = dpiY;
-                // A unit value of 3 is treated as per-metre; every other value means per-inch.
-                item.ImageInfo.ResolutionUnit = (n == 3) ? PageItem.ImageInfomation.ResolutionUnitType.Meter : PageItem.ImageInfomation.ResolutionUnitType.Inch;
+                // A unit value of 3 means per-centimetre; every other value means per-inch.
+                item.ImageInfo.ResolutionUnit = (n == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
                 item.ImageInfo.Orientation = orientation;
                 Log.Current.Debug($"OrgSize[{orgSize}],Dpi[{dpiX},{dpiY}],");
 

@@ -1,4 +1,4 @@
-using PicSetting;
+using static CalroVik.Models.PicSetting;
 
 namespace CalroVik.Models
 {

@@ -1,6 +1,6 @@
 namespace CalroVik.Models
 {
-    using PicSetting;
+    using static CalroVik.Models.PicSetting;
 
     /// <summary>
     /// 出力対象のカラー/コンテンツ<-->PrintTargetEnumの変換ユーティリティ.

@@ -1,5 +1,6 @@
 namespace CalroVik.Models
 {
+    using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.IO;
@@ -122,6 +123,21 @@ namespace CalroVik.Models
         /// Gets or sets ショートカットアイコンリスト番号リスト.
         /// </summary>
         public ObservableCollection<ShortcutIcon> ShortcutIcons { get; private set; }
+
+        /// <summary>
+        /// Writes a shell link at shortcutFilePath that starts this program with
+        /// /preset "presetName" and shows the icon at iconPath.
+        /// </summary>
+        public void CreateShortcut(string shortcutFilePath, string presetName, string iconPath)
+        {
+            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            dynamic shortcut = shell.CreateShortcut(shortcutFilePath);
+            shortcut.TargetPath = Application.ExecutablePath;
+            shortcut.Arguments = $"{StartupParam.PRESET_PARAMETER_STRING} \"{presetName}\"";
+            shortcut.WorkingDirectory = Application.StartupPath;
+            shortcut.IconLocation = iconPath;
+            shortcut.Save();
+        }
 
         /// <summary>
         /// ショートカットアイコンリストを作成する。

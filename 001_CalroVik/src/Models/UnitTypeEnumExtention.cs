@@ -6,9 +6,9 @@ namespace CalroVik.Models
 	/// <summary>
 	/// Maps each UnitType to its display string from resources.
 	/// </summary>
-	class UnitTypeEnumExtention
+	static class UnitTypeEnumExtention
 	{
-		public static string GetString(UnitType enumValue)
+		public static string GetString(this UnitType enumValue)
 		{
 			switch (enumValue)
 			{

@@ -7,9 +7,9 @@ namespace CalroVik.Utils
     /// <summary>
     /// Searches the WPF visual tree. Failures return null or a partial result instead of throwing.
     /// </summary>
-    public class VisualUtil
+    public static class VisualUtil
     {
-        public static T FindVisualParent<T>(DependencyObject d) where T : DependencyObject
+        public static T FindVisualParent<T>(this DependencyObject d) where T : DependencyObject
         {
             T name = default(T);
             if (d == null)
@@ -110,7 +110,7 @@ namespace CalroVik.Utils
         /// Depth-first search: each child's whole subtree is searched before its next sibling, and
         /// the first match is returned.
         /// </summary>
-        public static T FindVisualChild<T>(DependencyObject d) where T : DependencyObject
+        public static T FindVisualChild<T>(this DependencyObject d) where T : DependencyObject
         {
             if (d == null)
             {
@@ -257,7 +257,7 @@ namespace CalroVik.Utils
             }
         }
 
-        public static List<T> FindVisualChilds<T>(DependencyObject d) where T : DependencyObject
+        public static List<T> FindVisualChilds<T>(this DependencyObject d) where T : DependencyObject
         {
             if (d == null)
             {

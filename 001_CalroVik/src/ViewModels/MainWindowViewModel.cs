@@ -1,4 +1,3 @@
-using Epson.APDFLCLR;
 using CalroVik.Commons;
 using CalroVik.Controls;
 using CalroVik.Models;
@@ -1095,7 +1094,7 @@ namespace CalroVik.ViewModels
             var files = ((DataObject)dropInfo.Data).GetFileDropList().Cast<string>();
             // A drag is accepted if at least one file has a known type. Unsupported files are
             // filtered out later, in AddPages.
-            dropInfo.Effects = files.Any(fname => FileTypeExtention.GetFileType(fname) != DocumentFileType.Unknown) ? DragDropEffects.Copy : DragDropEffects.None;
+            dropInfo.Effects = files.Any(fname => FileTypeExtention.GetFileType(fname) != FileType.Unsupported) ? DragDropEffects.Copy : DragDropEffects.None;
         }
         /// <summary>
         /// DropEvent EventArgs.

@@ -296,7 +296,7 @@ namespace CalroVik.ViewModels
         void InitializeTargetPrintColorList(bool isPSUnit)
         {
             PrintTargetColorList.Clear();
-            foreach (var item in PrintTargetColor.GetPrintTargetColorList(isPSUnit))
+            foreach (var item in Models.PrintTargetColor.GetPrintTargetColorList(isPSUnit))
             {
                 PrintTargetColorList.Add(item);
             }
@@ -305,7 +305,7 @@ namespace CalroVik.ViewModels
         void InitializeTargetPrintContentList(PrintTargetColorEnum color, bool isPSUnit)
         {
             PrintTargetContentList.Clear();
-            foreach (var item in PrintTargetContent.GetPrintTargetContentList(color, isPSUnit))
+            foreach (var item in Models.PrintTargetContent.GetPrintTargetContentList(color, isPSUnit))
             {
                 PrintTargetContentList.Add(item);
             }

@@ -10,7 +10,6 @@ using CalroVik.Utils;
 using CalroVik.Views;
 using System.Windows;
 using Prism;
-using Prism.Regions;
 using CalroVik.Notifications;
 using CalroVik.Commons;
 using System.Reactive;

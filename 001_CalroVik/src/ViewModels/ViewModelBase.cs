@@ -6,7 +6,7 @@ using Prism.Interactivity.InteractionRequest;
 using Prism.Mvvm;
 using Reactive.Bindings;
 using CalroVik.Commons;
-using CalroVik.Commons.ShowMessage;
+using static CalroVik.Commons.ShowMessage;
 using CalroVik.Notifications;
 
 namespace CalroVik.ViewModels

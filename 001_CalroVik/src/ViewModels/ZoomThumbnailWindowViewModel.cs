@@ -5,7 +5,6 @@ using Reactive.Bindings.Extensions;
 using System.Reactive.Linq;
 using System.Windows.Media;
 using Prism.Interactivity.InteractionRequest;
-using System.Reactive;
 
 namespace CalroVik.ViewModels
 {
