@@ -99,12 +99,9 @@ namespace CalroVik.Tests.PICLib
         [Fact]
         public void StatusAndDeviceIdAreReadFromPicsdkIniEachTime()
         {
-            string ini = Path.Combine(Path.GetDirectoryName(typeof(CPICLib).Assembly.Location), "PICSDK.ini");
-            string original = File.ReadAllText(ini);
-            try
+            using (TestSupport.ReportPrinter("Status=2\nActiveRoll=2\nRoll1Media=1\nRoll1Width=6096\nRoll2Media=393\nRoll2Width=9144\n"
+                + "SheetFeederMedia=283\nPaperSize=256\nSheetFeederWidth=3000\nSheetFeederHeight=4500\nPSOption=1\nWinder=1\n"))
             {
-                File.WriteAllText(ini, "[SC-T5700D]\nDriver=Test Driver\nStatus=2\nActiveRoll=2\nRoll1Media=1\nRoll1Width=6096\nRoll2Media=393\n"
-                    + "Roll2Width=9144\nSheetFeederMedia=283\nPaperSize=256\nSheetFeederWidth=3000\nSheetFeederHeight=4500\nPSOption=1\nWinder=1\n");
                 using (var lib = Open())
                 {
                     var status = lib.PrnStatusIF;
@@ -113,18 +110,15 @@ namespace CalroVik.Tests.PICLib
                     Assert.Equal(new[] { 2, 1, 6096, 393, 9144, 283, 256, 3000, 4500 }, new[] { status.ActiveRoll, status.MediaID, status.PaperWidth,
                         status.MediaID2, status.PaperWidth2, status.AsfMediaID, status.PaperSizeID, status.AsfPaperWidth, status.AsfPaperHeight });
                     Assert.True(status.PSOption && status.Winder);
-                    Assert.Equal("Test Driver", lib.GetDeviceID("SC-T5700D"));
+                    Assert.Equal("EPSON SC-T5700D Series", lib.GetDeviceID("SC-T5700D"));
                     Assert.Equal("", lib.GetDeviceID("No Such Queue"));
 
-                    File.WriteAllText(ini, "[SC-T5700D]\nDriver=Test Driver\nStatus=0\n");
+                    File.WriteAllText(TestSupport.PicsdkIni, "[SC-T5700D]\nDriver=Test Driver\nStatus=0\n");
                     status.UpdateStatus();
                     Assert.Equal(CPrnStatusIF.StatusCodeValue.PRNSTS_SYSERR, status.StatusCode);
                     Assert.False(status.PSOption);
+                    Assert.Equal("Test Driver", lib.GetDeviceID("SC-T5700D"));
                 }
-            }
-            finally
-            {
-                File.WriteAllText(ini, original);
             }
         }
     }

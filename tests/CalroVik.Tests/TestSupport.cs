@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using PICLibV40;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace CalroVik.Tests
+{
+    /// <summary>
+    /// Runs before any test: the program's settings (settings.xml under ApplicationData) go to a scratch folder
+    /// below the temp folder, which .ci/run points at a scratch folder of its own (TMPDIR).
+    /// </summary>
+    internal static class TestSupport
+    {
+        public static readonly string Scratch = Path.Combine(Path.GetTempPath(), "CalroVik.Tests");
+
+        public static readonly string PicsdkIni = Path.Combine(Path.GetDirectoryName(typeof(CPICLib).Assembly.Location), "PICSDK.ini");
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize()
+        {
+            if (Directory.Exists(Scratch))
+            {
+                Directory.Delete(Scratch, true);
+            }
+
+            Directory.CreateDirectory(Scratch);
+            Environment.SetEnvironmentVariable("HOME", Scratch);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Scratch, "config"));
+        }
+
+        /// <summary>
+        /// Makes the driver stand-in report the printer SC-T5700D with the given keys (see stubs/PICSDK/PICSDK.ini)
+        /// until the result is disposed, which puts the shipped PICSDK.ini back.
+        /// </summary>
+        public static IDisposable ReportPrinter(string keys)
+        {
+            var original = File.ReadAllText(PicsdkIni);
+            File.WriteAllText(PicsdkIni, "[SC-T5700D]\nDriver=EPSON SC-T5700D Series\n" + keys);
+            return new Restore(() => File.WriteAllText(PicsdkIni, original));
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            private readonly Action action;
+
+            public Restore(Action action)
+            {
+                this.action = action;
+            }
+
+            public void Dispose()
+            {
+                this.action();
+            }
+        }
+    }
+}
