@@ -46,6 +46,26 @@ namespace CalroVik.Tests
             return new Restore(() => File.WriteAllText(PicsdkIni, original));
         }
 
+        /// <summary>
+        /// Writes a PDF with one blank page for each (width, height) in millimetres.
+        /// </summary>
+        public static string MakePdf(string path, params (double Width, double Height)[] pages)
+        {
+            using (var document = new PdfSharp.Pdf.PdfDocument())
+            {
+                foreach (var size in pages)
+                {
+                    var page = document.AddPage();
+                    page.Width = PdfSharp.Drawing.XUnit.FromMillimeter(size.Width);
+                    page.Height = PdfSharp.Drawing.XUnit.FromMillimeter(size.Height);
+                }
+
+                document.Save(path);
+            }
+
+            return path;
+        }
+
         private sealed class Restore : IDisposable
         {
             private readonly Action action;
