@@ -984,6 +984,9 @@ namespace CalroVik.ViewModels
             {
                 PresetSettingManager.Instance.SelectedPreset.Value = srcPresetSetting;
             }
+
+            // The preset list follows the selection; its subscription applies the preset to the driver.
+            SelectedPreset.Value = PresetSettingManager.Instance.PresetSettingsForPresetListBind.FirstOrDefault(x => x.PresetId.Equals(PresetSettingManager.Instance.SelectedPreset.Value.PresetId));
         }
 
         /// <summary>
