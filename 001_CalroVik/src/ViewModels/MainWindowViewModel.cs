@@ -985,8 +985,17 @@ namespace CalroVik.ViewModels
                 PresetSettingManager.Instance.SelectedPreset.Value = srcPresetSetting;
             }
 
-            // The preset list follows the selection; its subscription applies the preset to the driver.
-            SelectedPreset.Value = PresetSettingManager.Instance.PresetSettingsForPresetListBind.FirstOrDefault(x => x.PresetId.Equals(PresetSettingManager.Instance.SelectedPreset.Value.PresetId));
+            // The preset list follows the selection; its subscription applies the preset to the driver, also
+            // when the list already shows that entry (the current setting after /copies).
+            var listedPreset = PresetSettingManager.Instance.PresetSettingsForPresetListBind.FirstOrDefault(x => x.PresetId.Equals(PresetSettingManager.Instance.SelectedPreset.Value.PresetId));
+            if (listedPreset == SelectedPreset.Value)
+            {
+                SelectedPreset.ForceNotify();
+            }
+            else
+            {
+                SelectedPreset.Value = listedPreset;
+            }
         }
 
         /// <summary>
