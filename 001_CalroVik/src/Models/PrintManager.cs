@@ -722,7 +722,9 @@ namespace CalroVik.Models
                 // write (Call on Dispatcher UI thread)
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    var document = PrintQueue.CreateXpsDocumentWriter(pic.GetPrintQueue());
+                    var printQueue = pic.GetPrintQueue();
+                    printQueue.CurrentJobSettings.CurrentPrintTicket.CopyCount = numCopies;
+                    var document = PrintQueue.CreateXpsDocumentWriter(printQueue);
                     document.WritingCompleted += (sender, e) =>
                     {
                         Log.Current.Debug($"@WritingCompleted (Cancelled={e.Cancelled})");
