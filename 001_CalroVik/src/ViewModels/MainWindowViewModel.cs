@@ -944,6 +944,7 @@ namespace CalroVik.ViewModels
                     {
                         UpdateAllPrintingPagesCount();
                         await PrintPagesAsync();
+                        PrintRetryPrepare();
                     }
                 }
             }
