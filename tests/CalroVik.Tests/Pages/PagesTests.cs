@@ -45,6 +45,7 @@ namespace CalroVik.Tests.Pages
         {
             var setting = PicSetting.Current;
             setting.ActivePrinter = setting.PrinterList[0].Name;
+            setting.ActiveLayout = PicSetting.LayoutEnum.OriginalSize; // a roll layout would keep the source on a roll
             setting.ActiveSource = source;
             using (TestSupport.ReportPrinter(keys))
             {
