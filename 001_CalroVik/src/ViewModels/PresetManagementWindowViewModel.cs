@@ -187,12 +187,18 @@ namespace CalroVik.ViewModels
         private void SyncPresetCollection()
         {
             // This only adds missing presets by id and never removes entries. An overwritten
-            // preset that keeps its id stays as the same list entry.
+            // preset keeps its id but is a new object in the manager, so its entry is swapped for
+            // that object; a rename or delete here then reaches the stored preset.
             foreach (PresetSetting ps in PresetSettingManager.Instance.PresetSettings)
             {
-                if (!ps.IsCurrentSetting && !PresetSettings.Any(p => p.PresetId.Equals(ps.PresetId)))
+                var listed = PresetSettings.FirstOrDefault(p => p.PresetId.Equals(ps.PresetId));
+                if (!ps.IsCurrentSetting && listed == null)
                 {
                     PresetSettings.Add(ps);
+                }
+                else if (listed != null && listed != ps)
+                {
+                    PresetSettings[PresetSettings.IndexOf(listed)] = ps;
                 }
             }
         }
