@@ -144,6 +144,9 @@ namespace CalroVik.ViewModels
 
             // プリセット設定を初期値に戻す
             PresetSettingManager.Instance.RestoreDefaultPresetSettings();
+            // The restored current setting is selected, as after deleting the selected preset, so
+            // the current preset, the driver and the settings panel take it.
+            PresetSettingManager.Instance.SelectCurrentSetting();
 
             // ワッチフォルダ設定を初期値に戻す
             WatchFolderSettingManager.Instance.RestoreDefaultWatchFolderSettings();
