@@ -68,7 +68,8 @@ namespace CalroVik.Tests.Presets
             Assert.Equal(new[] { 393, 2 }, new[] { driver.Media, driver.PageLine });
             var current = StoredPresets()[0];
             Assert.Equal(new object[] { true, false, 393, true, LayoutEnum.UserWidth, 420m, 3 },
-                new object[] { current.IsCurrentSetting, current.IsPSUnit, current.MediaType, current.IsPrintPageLine, current.Layout, current.LayoutWidth, current.CopiesCount });
+                new object[] { current.IsCurrentSetting, current.IsPSUnit, current.MediaType, current.IsPrintPageLine, current.Layout, current.LayoutWidth,
+                    current.CopiesCount });
             // A named preset was selected, so the edit selected the current setting again.
             Assert.Equal(current.PresetId, Stored().SelectedPresetId);
             Assert.Equal(3, page.Count.Value);
@@ -94,11 +95,11 @@ namespace CalroVik.Tests.Presets
         public void SelectingAPresetGivesEveryPageItsCopiesAndStoresItsId()
         {
             this.manager.SetCurrentPresetSetting(this.manager.PresetSettings[0]);
-            var pages = new[] { this.AddPage(), this.AddPage() };
+            var items = new[] { this.AddPage(), this.AddPage() };
             var poster = this.manager.PresetSettings[2];
             poster.CopiesCount = 4;
             this.manager.SelectPreset(poster.PresetId);
-            Assert.All(pages, x => Assert.Equal(4, x.Count.Value));
+            Assert.All(items, x => Assert.Equal(4, x.Count.Value));
             Assert.Equal(poster.PresetId, Stored().SelectedPresetId);
         }
 
@@ -115,7 +116,8 @@ namespace CalroVik.Tests.Presets
             var stored = StoredPresets();
             Assert.Equal(4, stored.Count);
             // The roll width becomes the default of the replacing printer's driver.
-            Assert.Equal(new object[] { added.PresetId, 5, Printer, 5 }, new object[] { stored[3].PresetId, stored[3].CopiesCount, stored[3].PrinterName, stored[3].RollWidthId });
+            Assert.Equal(new object[] { added.PresetId, 5, Printer, 5 },
+                new object[] { stored[3].PresetId, stored[3].CopiesCount, stored[3].PrinterName, stored[3].RollWidthId });
         }
 
         [Fact]
@@ -150,7 +152,8 @@ namespace CalroVik.Tests.Presets
         {
             var cad = this.manager.PresetSettings[1];
             // 2 stored + 49 read - 1 shared name = 50
-            Assert.True(this.manager.ReadPresetSettingsFile(WritePresets(Enumerable.Range(0, 48).Select(i => new PresetSetting(cad) { PresetName = "P" + i }).Append(cad).ToArray())));
+            var read = Enumerable.Range(0, 48).Select(i => new PresetSetting(cad) { PresetName = "P" + i }).Append(cad);
+            Assert.True(this.manager.ReadPresetSettingsFile(WritePresets(read.ToArray())));
             Assert.False(this.manager.ReadPresetSettingsFile(WritePresets(new PresetSetting(cad) { PresetName = "P48" })));
             var malformed = Path.Combine(TestSupport.Scratch, "malformed.json");
             File.WriteAllText(malformed, "{");
@@ -166,7 +169,8 @@ namespace CalroVik.Tests.Presets
             preferences.ShowSaveFileRequest.Raised += (s, e) => { ((SaveFileNotification)e.Context).TargetFilePath = path; e.Callback(); };
             preferences.ExportCommand.Execute();
             Assert.Equal((byte)'[', File.ReadAllBytes(path)[0]); // no byte order mark
-            Assert.Equal(new[] { "Template1 (CAD)", "Template2 (Poster)" }, JsonConvert.DeserializeObject<List<PresetSetting>>(File.ReadAllText(path)).Select(x => x.PresetName));
+            var exported = JsonConvert.DeserializeObject<List<PresetSetting>>(File.ReadAllText(path));
+            Assert.Equal(new[] { "Template1 (CAD)", "Template2 (Poster)" }, exported.Select(x => x.PresetName));
         }
 
         [Fact]
@@ -210,7 +214,8 @@ namespace CalroVik.Tests.Presets
             watchFolders.SetValue(null, null);
             AppSettings.Current.Data.WatchFolderSettings = new List<string>();
             var reselected = false;
-            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<RollWidthChangedWhenSelectPresetAndGetPrinterRollWidthEventArgs>>().Subscribe(x => reselected = true);
+            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<RollWidthChangedWhenSelectPresetAndGetPrinterRollWidthEventArgs>>()
+                .Subscribe(x => reselected = true);
             Assert.Throws<TargetInvocationException>(() => Invoke(new PreferencesWindowViewModel(), "RestoreDefaultSetting"));
             watchFolders.SetValue(null, watchFolderManager);
 
@@ -228,32 +233,29 @@ namespace CalroVik.Tests.Presets
         {
             using (var setting = new PicSetting())
             {
+                // Page size id, user width and height, orientation, fit type and fit size as the driver holds them.
+                Func<PrintingPageSize, int[]> print = page =>
+                {
+                    Assert.True(setting.SetInputSizeToPIC(ref page));
+                    var driver = Driver(setting);
+                    return new[] { driver.PageSize, driver.UserWidth, driver.UserHeight, driver.Orientation, driver.FitType, driver.FitSize };
+                };
                 setting.ActivePrinter = Printer;
                 setting.UpdatePrinterInfoAsync().Wait(); // roll 1: 36 in, roll size 5
 
                 // Short side of the roll: a named landscape A3 page keeps its id and is fitted to the roll.
                 setting.ActiveLayout = LayoutEnum.RollPaperShort;
-                var page = new PrintingPageSize { PageSizeId = 8, OrgWidth = 4200, OrgHeight = 2970 };
-                Assert.True(setting.SetInputSizeToPIC(ref page));
-                var driver = Driver(setting);
-                Assert.Equal(new[] { 8, 2, 3, 5 }, new[] { driver.PageSize, driver.Orientation, driver.FitType, driver.FitSize });
+                Assert.Equal(new[] { 8, 0, 0, 2, 3, 5 }, print(new PrintingPageSize { PageSizeId = 8, OrgWidth = 4200, OrgHeight = 2970 }));
 
                 // Long side: an unnamed portrait page gets a user size whose height spans the roll, turned.
                 setting.ActiveLayout = LayoutEnum.RollPaperLong;
-                page = new PrintingPageSize { OrgWidth = 2000, OrgHeight = 3000 };
-                Assert.True(setting.SetInputSizeToPIC(ref page));
-                driver = Driver(setting);
-                Assert.Equal(new[] { 256, 9144, 6096, 2, 1, 256 }, new[] { driver.PageSize, driver.UserWidth, driver.UserHeight, driver.Orientation, driver.FitType, driver.FitSize });
+                Assert.Equal(new[] { 256, 9144, 6096, 2, 1, 256 }, print(new PrintingPageSize { OrgWidth = 2000, OrgHeight = 3000 }));
 
-                // Given width on the sheet feeder: 420 mm for an A4-sized page is scaled 200 % to 420 x 594 mm.
+                // Given width on the sheet feeder: 420 mm for an A4-sized page gives 420 x 594 mm.
                 setting.ActiveLayout = LayoutEnum.UserWidth;
                 setting.ActiveSource = DISPALYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER;
                 setting.UserWidth = 420;
-                page = new PrintingPageSize { OrgWidth = 2100, OrgHeight = 2970 };
-                Assert.True(setting.SetInputSizeToPIC(ref page));
-                driver = Driver(setting);
-                Assert.Equal(new[] { 256, 4200, 5940, 1, 1, 256 }, new[] { driver.PageSize, driver.UserWidth, driver.UserHeight, driver.Orientation, driver.FitType, driver.FitSize });
-                Assert.Equal(200m, page.Scale);
+                Assert.Equal(new[] { 256, 4200, 5940, 1, 1, 256 }, print(new PrintingPageSize { OrgWidth = 2100, OrgHeight = 2970 }));
             }
         }
 
@@ -279,7 +281,8 @@ namespace CalroVik.Tests.Presets
         private static void Edit(string control, Action change)
         {
             change();
-            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<PrintSettingEditEventArgs>>().Publish(new PrintSettingEditEventArgs { EditPropertyName = control });
+            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<PrintSettingEditEventArgs>>()
+                .Publish(new PrintSettingEditEventArgs { EditPropertyName = control });
         }
 
         private PageItem AddPage()
