@@ -116,18 +116,13 @@ namespace CalroVik.Tests.Startup
                 Assert.Equal(("SC-T5700D", "EPSON SC-T5700D Series"), (printer.Name, printer.DriverName));
             }
 
-            var ini = File.ReadAllText(TestSupport.PicsdkIni);
-            try
+            using (TestSupport.ReportPrinter(string.Empty))
             {
                 File.WriteAllText(TestSupport.PicsdkIni, "; no queue is a printer\n");
                 using (var pic = new PicSetting())
                 {
                     Assert.False(pic.IsPrinterDriverInstalled);
                 }
-            }
-            finally
-            {
-                File.WriteAllText(TestSupport.PicsdkIni, ini);
             }
         }
 
