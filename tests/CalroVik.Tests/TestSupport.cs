@@ -20,6 +20,11 @@ namespace CalroVik.Tests
     {
         public static readonly string Scratch = Path.Combine(Path.GetTempPath(), "CalroVik.Tests");
 
+        /// <summary>
+        /// The program's settings file, below the scratch folder.
+        /// </summary>
+        public static readonly string SettingsXml = Path.Combine(Scratch, "config", "printvendor", "CalroVik", "settings.xml");
+
         public static readonly string PicsdkIni = Path.Combine(Path.GetDirectoryName(typeof(CPICLib).Assembly.Location), "PICSDK.ini");
 
         [System.Runtime.CompilerServices.ModuleInitializer]

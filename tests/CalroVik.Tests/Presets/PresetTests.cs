@@ -27,7 +27,6 @@ namespace CalroVik.Tests.Presets
     {
         private const string Printer = "SC-T5700D";
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-        private static readonly string SettingsXml = Path.Combine(TestSupport.Scratch, "config", "printvendor", "CalroVik", "settings.xml");
         private readonly EventAggregator aggregator = EventAggregatorUtil.EventAggregator;
         private readonly (UnitType, string, Guid, List<string>) saved = (AppSettings.Current.Data.Unit, AppSettings.Current.Data.PresetSettingsJsonText,
             AppSettings.Current.Data.SelectedPresetId, AppSettings.Current.Data.WatchFolderSettings);
@@ -192,7 +191,7 @@ namespace CalroVik.Tests.Presets
         [Fact]
         public void PrintAsImageIsTurnedOffWhenTheSettingsAreLoaded()
         {
-            File.WriteAllText(SettingsXml, File.ReadAllText(SettingsXml).Replace("<IsPrintAsImage>false<", "<IsPrintAsImage>true<"));
+            File.WriteAllText(TestSupport.SettingsXml, File.ReadAllText(TestSupport.SettingsXml).Replace("<IsPrintAsImage>false<", "<IsPrintAsImage>true<"));
             Assert.True(Stored().IsPrintAsImage);
             new AppSettings();
             Assert.False(Stored().IsPrintAsImage);
@@ -304,7 +303,7 @@ namespace CalroVik.Tests.Presets
 
         private static SettingData Stored()
         {
-            using (var file = File.OpenRead(SettingsXml))
+            using (var file = File.OpenRead(TestSupport.SettingsXml))
             {
                 return (SettingData)new XmlSerializer(typeof(SettingData)).Deserialize(file);
             }

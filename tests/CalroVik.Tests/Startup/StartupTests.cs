@@ -16,10 +16,7 @@ namespace CalroVik.Tests.Startup
     [Collection("PICSDK.ini")]
     public class StartupTests
     {
-        private static readonly string SettingsFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "printvendor", "CalroVik", "settings.xml");
-
-        private static XElement Saved(string name) => XDocument.Load(SettingsFile).Root.Element(name);
+        private static XElement Saved(string name) => XDocument.Load(TestSupport.SettingsXml).Root.Element(name);
 
         [Fact]
         public void FirstStartFindsThePrinterAndSavesTheDefaultPresetsForIt()
@@ -192,10 +189,10 @@ namespace CalroVik.Tests.Startup
             _ = AppSettings.Current;
             try
             {
-                File.Delete(SettingsFile);
+                File.Delete(TestSupport.SettingsXml);
                 if (xml != null)
                 {
-                    File.WriteAllText(SettingsFile, xml);
+                    File.WriteAllText(TestSupport.SettingsXml, xml);
                 }
 
                 test();

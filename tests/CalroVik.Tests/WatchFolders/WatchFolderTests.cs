@@ -16,7 +16,6 @@ namespace CalroVik.Tests.WatchFolders
 {
     public class WatchFolderTests
     {
-        private static readonly string SettingsXml = Path.Combine(TestSupport.Scratch, "config", "printvendor", "CalroVik", "settings.xml");
 
         [Fact]
         public void FoldersAndFlagsSetInTheWindowAreSaved()
@@ -165,7 +164,7 @@ namespace CalroVik.Tests.WatchFolders
         {
             try
             {
-                var element = XDocument.Load(SettingsXml).Root.Element(name);
+                var element = XDocument.Load(TestSupport.SettingsXml).Root.Element(name);
                 return element.HasElements ? string.Join("|", element.Elements().Select(e => e.Value)) : element.Value;
             }
             catch (Exception)
