@@ -74,6 +74,16 @@ namespace CalroVik.Controls
         }
 
         /// <summary>
+        /// Makes the page of this Details button the only selected one before its command opens the
+        /// details panel, which shows the single selected page.
+        /// </summary>
+        private void DetailsButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.listBox.UnselectAll();
+            this.PendingIcon_Click(sender, e);
+        }
+
+        /// <summary>
         /// Selects the row in the same way as PendingIcon_Click and then publishes the toggle's new
         /// checked state. Nothing is published when the button is not inside a ListBoxItem.
         /// </summary>
