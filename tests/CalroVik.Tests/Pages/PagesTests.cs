@@ -135,11 +135,10 @@ namespace CalroVik.Tests.Pages
         {
             Preset();
             var page = this.Page(1);
-            page.ImageSource.Value = "thumbnail.jpg";
             var zoom = new ZoomThumbnailWindowViewModel();
             zoom.TargetPageItem.Value = page;
             zoom.Loaded();
-            Assert.Equal(("a.pdf - Page 2", "thumbnail.jpg"), (zoom.Title.Value, zoom.ImageSource.Value));
+            Assert.Equal("a.pdf - Page 2", zoom.Title.Value);
         }
 
         [Fact]

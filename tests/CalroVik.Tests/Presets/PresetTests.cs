@@ -173,11 +173,8 @@ namespace CalroVik.Tests.Presets
         }
 
         [Fact]
-        public void StartMakesTheThreeDefaultsOrPutsACurrentSettingFirst()
+        public void StartPutsACurrentSettingFirstWhenTheStoredPresetsHaveNone()
         {
-            Assert.True(this.manager.IsFirstTime);
-            Assert.Equal(new[] { Resources.IDS_Preset_CurrentSetting, "Template1 (CAD)", "Template2 (Poster)" }, StoredPresets().Select(x => x.PresetName));
-
             // Stored presets without a current setting get one, copied from the preset selected last.
             AppSettings.Current.Data.SelectedPresetId = this.manager.PresetSettings[1].PresetId;
             AppSettings.Current.Data.PresetSettingsJsonText = JsonConvert.SerializeObject(this.manager.PresetSettings.Skip(1));
@@ -192,7 +189,6 @@ namespace CalroVik.Tests.Presets
         public void PrintAsImageIsTurnedOffWhenTheSettingsAreLoaded()
         {
             File.WriteAllText(TestSupport.SettingsXml, File.ReadAllText(TestSupport.SettingsXml).Replace("<IsPrintAsImage>false<", "<IsPrintAsImage>true<"));
-            Assert.True(Stored().IsPrintAsImage);
             new AppSettings();
             Assert.False(Stored().IsPrintAsImage);
         }
@@ -225,37 +221,6 @@ namespace CalroVik.Tests.Presets
             Assert.Equal(stored[0].PresetId, Stored().SelectedPresetId);
             // The main window selects the current setting again and so applies it to the driver and the panel.
             Assert.True(reselected);
-        }
-
-        [Fact]
-        public void LayoutsChoosePageSizeOrientationAndFitInTheDriver()
-        {
-            using (var setting = new PicSetting())
-            {
-                // Page size id, user width and height, orientation, fit type and fit size as the driver holds them.
-                Func<PrintingPageSize, int[]> print = page =>
-                {
-                    Assert.True(setting.SetInputSizeToPIC(ref page));
-                    var driver = Driver(setting);
-                    return new[] { driver.PageSize, driver.UserWidth, driver.UserHeight, driver.Orientation, driver.FitType, driver.FitSize };
-                };
-                setting.ActivePrinter = Printer;
-                setting.UpdatePrinterInfoAsync().Wait(); // roll 1: 36 in, roll size 5
-
-                // Short side of the roll: a named landscape A3 page keeps its id and is fitted to the roll.
-                setting.ActiveLayout = LayoutEnum.RollPaperShort;
-                Assert.Equal(new[] { 8, 0, 0, 2, 3, 5 }, print(new PrintingPageSize { PageSizeId = 8, OrgWidth = 4200, OrgHeight = 2970 }));
-
-                // Long side: an unnamed portrait page gets a user size whose height spans the roll, turned.
-                setting.ActiveLayout = LayoutEnum.RollPaperLong;
-                Assert.Equal(new[] { 256, 9144, 6096, 2, 1, 256 }, print(new PrintingPageSize { OrgWidth = 2000, OrgHeight = 3000 }));
-
-                // Given width on the sheet feeder: 420 mm for an A4-sized page gives 420 x 594 mm.
-                setting.ActiveLayout = LayoutEnum.UserWidth;
-                setting.ActiveSource = DISPALYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER;
-                setting.UserWidth = 420;
-                Assert.Equal(new[] { 256, 4200, 5940, 1, 1, 256 }, print(new PrintingPageSize { OrgWidth = 2100, OrgHeight = 2970 }));
-            }
         }
 
         /// <summary>

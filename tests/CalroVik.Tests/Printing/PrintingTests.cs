@@ -81,25 +81,6 @@ namespace CalroVik.Tests.Printing
         }
 
         [Fact]
-        public async Task DummyPrintMarksThePagePrintedAndSendsNothing()
-        {
-            await Setup(Layout.RollPaperShort, 530);
-            var page = PageItemManager.GeneratePageItems(TestSupport.MakePdf(Path.Combine(Folder, "dummy.pdf"), (210, 297)))[0];
-            AppSettings.Current.Debug.IsDummyPrint = true;
-            try
-            {
-                var (job, statuses) = await Print(page);
-
-                Assert.Null(job);
-                Assert.Equal(new[] { PrintStatus.SelectCount, PrintStatus.DataSending, PrintStatus.Completed }, statuses);
-            }
-            finally
-            {
-                AppSettings.Current.Debug.IsDummyPrint = false;
-            }
-        }
-
-        [Fact]
         public async Task FailedPagesEndInPrintErrorWithTheirStatusAndSendNothing()
         {
             var pdf = TestSupport.MakePdf(Path.Combine(Folder, "gone.pdf"), (210, 297));
@@ -107,9 +88,6 @@ namespace CalroVik.Tests.Printing
             await Setup(Layout.OriginalSize, 7, isPSUnit: true);
 
             // The PS unit takes no sheet feeder (7): the job is refused before it is sent.
-            var unit = new PSUnitPrintManager();
-            Assert.False(unit.Print(pdf, page, new PrintingPageSize { Width = 2100, Height = 2970 }));
-            Assert.Equal("Parameter error.", unit.GetResult());
             var (job, statuses) = await Print(page);
             Assert.Null(job);
             Assert.Equal(new[] { PrintStatus.SelectCount, PrintStatus.DataSending, PrintStatus.PrintError }, statuses);

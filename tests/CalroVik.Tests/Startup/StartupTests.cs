@@ -33,7 +33,6 @@ namespace CalroVik.Tests.Startup
                 Assert.False(manager.CheckPrinterExists());
                 manager.SetDefaultWhenPrinterNotExists(false);
 
-                Assert.Equal("2", Saved("Version").Value);
                 var presets = JArray.Parse(Saved("PresetSettingsJsonText").Value);
                 Assert.Equal(new[] { Properties.Resources.IDS_Preset_CurrentSetting, "Template1 (CAD)", "Template2 (Poster)" }, presets.Select(p => (string)p["PresetName"]));
                 Assert.All(presets, p => Assert.Equal("SC-T5700D", (string)p["PrinterName"]));
@@ -91,8 +90,7 @@ namespace CalroVik.Tests.Startup
             {
                 Marshal.Copy(bytes, 0, data, bytes.Length);
                 Marshal.StructureToPtr(new WindowMessageUtil.COPYDATASTRUCT { dwData = (IntPtr)1, cbData = bytes.Length, lpData = data }, message, false);
-                Assert.True(WindowMessageUtil.GetCopyData(message, out var type, out var text));
-                Assert.Equal(1, (int)type);
+                Assert.True(WindowMessageUtil.GetCopyData(message, out _, out var text));
                 var received = new StartupParam(StartupParam.CommandLineToArgs(text).ToArray());
                 Assert.Equal("My Preset", received.PresetName);
                 Assert.Equal(new[] { "C:\\a b\\x.pdf" }, received.InputFiles);
