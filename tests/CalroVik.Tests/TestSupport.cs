@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CalroVik.Models;
 using PICLibV40;
 
 namespace System.Runtime.CompilerServices
@@ -69,6 +70,17 @@ namespace CalroVik.Tests
             }
 
             return path;
+        }
+
+        /// <summary>
+        /// The driver's settings as its DEVMODE carries them (after the public 220 bytes).
+        /// </summary>
+        public static unsafe DriverSettings Driver(PicSetting setting)
+        {
+            fixed (byte* devMode = setting.GetDevMode())
+            {
+                return *(DriverSettings*)(devMode + 220);
+            }
         }
 
         private sealed class Restore : IDisposable

@@ -23,7 +23,7 @@ namespace CalroVik.Tests.Presets
     /// DEVMODE. Each test starts from a first run's presets, its printers filled in as the program's start does,
     /// on an event aggregator of its own; the shared settings are put back afterwards.
     /// </summary>
-    public unsafe class PresetTests : IDisposable
+    public class PresetTests : IDisposable
     {
         private const string Printer = "SC-T5700D";
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
@@ -63,7 +63,7 @@ namespace CalroVik.Tests.Presets
             Edit("layoutWidth", () => panel.LayoutWidth.Value = 420);
             Edit("copiesCount", () => panel.CopiesCount.Value = 3);
 
-            var driver = Driver(panel.PicSetting);
+            var driver = TestSupport.Driver(panel.PicSetting);
             Assert.Equal(new[] { 393, 2 }, new[] { driver.Media, driver.PageLine });
             var current = StoredPresets()[0];
             Assert.Equal(new object[] { true, false, 393, true, LayoutEnum.UserWidth, 420m, 3 },
@@ -275,13 +275,5 @@ namespace CalroVik.Tests.Presets
         }
 
         private static List<PresetSetting> StoredPresets() => JsonConvert.DeserializeObject<List<PresetSetting>>(Stored().PresetSettingsJsonText);
-
-        private static DriverSettings Driver(PicSetting setting)
-        {
-            fixed (byte* devMode = setting.GetDevMode())
-            {
-                return *(DriverSettings*)(devMode + 220);
-            }
-        }
     }
 }

@@ -154,7 +154,7 @@ namespace CalroVik.Tests.Printing
                 }
 
                 Assert.True(pic.SetInputSizeToPIC(ref size));
-                var driver = Driver(pic);
+                var driver = TestSupport.Driver(pic);
                 Assert.Equal(expected, new[] { driver.PageSize, driver.UserHeight, driver.UserWidth, driver.Orientation, driver.FitType, driver.FitSize, driver.NoMargin });
                 Assert.Equal(scale, (double)size.Scale);
             }
@@ -181,17 +181,6 @@ namespace CalroVik.Tests.Printing
             pic.IsPSUnit = isPSUnit;
             Assert.True(await pic.UpdatePrinterInfoAsync());
             return pic;
-        }
-
-        /// <summary>
-        /// The driver's settings as its DEVMODE carries them (after the public 220 bytes).
-        /// </summary>
-        private static unsafe DriverSettings Driver(PicSetting pic)
-        {
-            fixed (byte* devMode = pic.GetDevMode())
-            {
-                return *(DriverSettings*)(devMode + 220);
-            }
         }
 
         /// <summary>
