@@ -700,8 +700,9 @@ namespace CalroVik
 
                                 // Wait until the main window has finished loading before taking
                                 // the next batch. Without this, a second batch could publish while
-                                // the window is still in the Loading state.
-                                while (app.GetAppStatusMainWindowLoadStatus() == MainWindowLoadStatus.Loading)
+                                // the window is still in the Loading state. Cancellation ends the wait, so
+                                // a shutdown while loading does not keep OnExit waiting for this task.
+                                while (!_cancellationToken.IsCancellationRequested && app.GetAppStatusMainWindowLoadStatus() == MainWindowLoadStatus.Loading)
                                 {
                                     await Task.Delay(100);
                                 }

@@ -94,6 +94,11 @@ namespace CalroVik.Behaviors
                     // Thumbnails are cached at width 300. Any other property passes 0.
                     int bitmapCacheWidth = e.Property.Name.Equals(AsyncThumbnailSourceProperty.Name) ? 300 : 0;
                     var bitmapImage = await ImageUtil.GetBitmapImageAsync(newValue as Uri, original, bitmapCacheWidth);
+                    // A change made while this load ran has its own tag and its own load, so
+                    // this older result is dropped.
+                    if (((string)GetAsyncTag(element)) != tag)
+                        return;
+
                     // If loading fails, the previous Source is kept. The error flag is then set
                     // only when there is no Source at all.
                     if (bitmapImage != null)

@@ -29,6 +29,11 @@ namespace CalroVik.Controls
 				// stops at zero: 6 gives 4, 1 gives 0.
 				var _radius = Math.Max(corner.TopLeft - 2.0d, 0.0d);
 
+				// A factory that has been shown is sealed, so the style is built again first.
+				if (button.focusVisual.IsSealed)
+				{
+					button.SetFocusVisualStyle();
+				}
 				button.focusVisual.SetValue(Rectangle.RadiusXProperty, _radius);
 				button.focusVisual.SetValue(Rectangle.RadiusYProperty, _radius);
 			}));
@@ -54,7 +59,12 @@ namespace CalroVik.Controls
 		private void CommonButton_Loaded(object sender, RoutedEventArgs e)
 		{
 			// The stroke is chosen again here because a Background set in XAML or a style is not
-			// yet applied when the constructor runs.
+			// yet applied when the constructor runs. A factory that has been shown is sealed, so
+			// the style is built again first.
+			if (focusVisual.IsSealed)
+			{
+				SetFocusVisualStyle();
+			}
 			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBush());
 		}
 		private FrameworkElementFactory focusVisual;
@@ -69,6 +79,9 @@ namespace CalroVik.Controls
 			focusVisual.SetValue(Rectangle.StrokeThicknessProperty, 1.0d);
 			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBush());
 			focusVisual.SetValue(Rectangle.StrokeDashArrayProperty, new DoubleCollection(new double[] { 2.0d, 1.0d }));
+			var radius = Math.Max(CornerRadius.TopLeft - 2.0d, 0.0d);
+			focusVisual.SetValue(Rectangle.RadiusXProperty, radius);
+			focusVisual.SetValue(Rectangle.RadiusYProperty, radius);
 
 			var template = new ControlTemplate(typeof(Control));
 			template.VisualTree = focusVisual;

@@ -93,9 +93,9 @@ namespace CalroVik.Controls
 					SetValue(ValueProperty, MinValue);
 					lastValidValue = MinValue;
 
-					if (ValueChanged != null && oldValue != value)
+					if (ValueChanged != null && oldValue != MinValue)
 					{
-						ValueChanged(this, value);
+						ValueChanged(this, MinValue);
 					}
 				}
 				else if (value > MaxValue)
@@ -103,9 +103,9 @@ namespace CalroVik.Controls
 					SetValue(ValueProperty, MaxValue);
 					lastValidValue = MaxValue;
 
-					if (ValueChanged != null && oldValue != value)
+					if (ValueChanged != null && oldValue != MaxValue)
 					{
-						ValueChanged(this, value);
+						ValueChanged(this, MaxValue);
 					}
 				}
 			}

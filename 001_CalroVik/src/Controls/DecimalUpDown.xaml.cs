@@ -96,8 +96,9 @@ namespace CalroVik.Controls
 			// One unit of the last decimal place: DecimalDigits 1 with Value 2.5 writes "2.6".
 			var off = (decimal)Math.Pow(0.1d, (double)DecimalDigits);
 			// Writing Text rather than Value runs the inner box's parsing and regex. Value then
-			// follows through the binding.
-			textBox.Text = (Value + off).ToString();
+			// follows through the binding. A step past MaxValue stops at MaxValue, written with
+			// DecimalDigits decimals so that the inner box's regex accepts it.
+			textBox.Text = Math.Min(Value + off, textBox.MaxValue).ToString("F" + DecimalDigits);
 		}
 
 		private void DownButton_Click(object sender, RoutedEventArgs e)
@@ -108,7 +109,7 @@ namespace CalroVik.Controls
 			}
 
 			var off = (decimal)Math.Pow(0.1d, (double)DecimalDigits);
-			textBox.Text = (Value - off).ToString();
+			textBox.Text = Math.Max(Value - off, textBox.MinValue).ToString("F" + DecimalDigits);
 		}
 
 		private void TextBox_ValueChanged(object sender, decimal newValue)

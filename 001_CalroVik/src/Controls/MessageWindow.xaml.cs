@@ -270,7 +270,7 @@ namespace CalroVik.Controls
                 string b1 = (button1Text != null) ? button1Text
                                                   : CalroVik.Properties.Resources.IDS_OK;
                 window = CreateWindow(owner, message, title, iconType, isChecked, checkBoxContent,
-                                new MessageWindowButton(Result.Yes, b1, true, true));
+                                new MessageWindowButton(Result.OK, b1, true, true));
             }
 
             // Override.

@@ -327,7 +327,7 @@ namespace CalroVik.Controls
         #endregion イベントハンドラ
 
         #region 画面表示制御
-        private void SafeDispose(IDisposable obj)
+        private void SafeDispose<T>(ref T obj) where T : class, IDisposable
         {
             if (obj != null)
             {
@@ -364,8 +364,8 @@ namespace CalroVik.Controls
                 previewTask.Dispose();
                 previewTask = null;
             }
-            SafeDispose(previewStack);
-            SafeDispose(cancellationToken);
+            SafeDispose(ref previewStack);
+            SafeDispose(ref cancellationToken);
         }
 
         /// <summary>
@@ -1624,8 +1624,9 @@ namespace CalroVik.Controls
                             break;
 
                         // Waits for the settings panel, because drawing reads the current preset
-                        // and settings.
-                        while (!AppStatus.Current.IsSettingsPanelInitialized)
+                        // and settings. Both waits end on cancellation, because the UI thread that
+                        // cancels then waits for this task.
+                        while (!cancellationToken.IsCancellationRequested && !AppStatus.Current.IsSettingsPanelInitialized)
                             await Task.Delay(100);
 
                         (Application.Current as App).Dispatcher.Invoke(() =>
@@ -1633,7 +1634,7 @@ namespace CalroVik.Controls
                             // PageItem is a dependency property, so it is set on the UI thread. A
                             // page that is no longer in the collection clears the preview.
                             PageItem = PageItemManager.Instance.PageItemCollection.Contains(pageItem) ? pageItem : null;
-                        });
+                        }, System.Windows.Threading.DispatcherPriority.Normal, cancellationToken.Token);
                         System.Console.WriteLine("previewStack loop!!!");
                     }
                     catch (OperationCanceledException)

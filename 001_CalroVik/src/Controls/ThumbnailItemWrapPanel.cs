@@ -62,12 +62,18 @@ namespace CalroVik.Controls
         protected override Size MeasureOverride(Size constraint)
         {
             var s = base.MeasureOverride(constraint);
+            // The viewport and the item size are kept for GetGroupPositionFromItemCount.
+            if (_parentScrollViewer != null)
+            {
+                LastViewPortRect = new Rect(_parentScrollViewer.HorizontalOffset, _parentScrollViewer.VerticalOffset, _parentScrollViewer.ViewportWidth, _parentScrollViewer.ViewportHeight);
+            }
             var items = this.FindVisualChilds<ListBoxItem>();
            
             int l = items?.Count ?? 0;
             for (int i = 0; i < l; i++)
             {
                 var innerItem = items[i];
+                LastItemSize = innerItem.DesiredSize;
                 var boxItem = innerItem.DataContext as IAsyncImage;
                 if (boxItem == null)
                     throw new NotSupportedException();

@@ -112,10 +112,11 @@ namespace CalroVik.Models
                     //A1SuperはArchDに近いサイズを持つがArchDを返したほうが都合がいいのでスペシャルハンドリング
                     if (kv.Key == MediaId.A1_Super)
                     {
-                        // Uses exact equality on doubles, so only exactly 609.6 x 914.4 (or 914.4
-                        // x 609.6) returns ARCH_D. A target of 610 x 914 still returns A1_Super.
-                        if (targetSize.Width == mediaSizeDic[MediaId.ARCH_D].Width && targetSize.Height == mediaSizeDic[MediaId.ARCH_D].Height
-                            || targetSize.Width == mediaSizeDic[MediaId.ARCH_D].Height && targetSize.Height == mediaSizeDic[MediaId.ARCH_D].Width)
+                        // Within 0.05 mm of 609.6 x 914.4 (or 914.4 x 609.6) returns ARCH_D, so a
+                        // size computed from 24 x 36 in matches whatever its last bits. A target of
+                        // 610 x 914 still returns A1_Super.
+                        if (Math.Abs(targetSize.Width - mediaSizeDic[MediaId.ARCH_D].Width) < 0.05 && Math.Abs(targetSize.Height - mediaSizeDic[MediaId.ARCH_D].Height) < 0.05
+                            || Math.Abs(targetSize.Width - mediaSizeDic[MediaId.ARCH_D].Height) < 0.05 && Math.Abs(targetSize.Height - mediaSizeDic[MediaId.ARCH_D].Width) < 0.05)
                         {
                             return MediaId.ARCH_D;
                         }

@@ -83,6 +83,7 @@ namespace CalroVik.Models
             { 30, 762.0M },
             { 34, 863.6M },
             { 36, 914.4M },
+            { 39, 990.6M },
             { 42, 1066.9M }, // 1066.8 vs 1067.0 = 0.2
             { 44, 1117.6M },
         };
@@ -104,6 +105,7 @@ namespace CalroVik.Models
             { 30, 762.0M },
             { 34, 864.0M }, // 863.6 -> 864
             { 36, 914.0M }, // 914.4 -> 914
+            { 39, 991.0M }, // 990.6 -> 991
             { 42, 1067.0M }, // 1066.9 -> 1067
             { 44, 1118.0M }, // 1117.6 -> 1118
         };
@@ -739,6 +741,7 @@ namespace CalroVik.Models
         /// 30inch : 762.0mm
         /// 34inch : 863.6mm -(round)-> 864mm
         /// 36inch : 914.4mm -(round)-> 914mm
+        /// 39inch : 990.6mm -(round)-> 991mm
         /// 42inch : 1066.8mm -(round)-> 1067mm
         /// 44inch : 1117.6mm -(round)-> 1118mm
         /// </summary>
@@ -783,9 +786,10 @@ namespace CalroVik.Models
 
             var inch = LengthConvertUtil.GetInchValueFromMillimeter(rollWidth, false);
 
-            // The inch value is truncated, not rounded, and only widths found in the inch list are
-            // returned. Everything else returns -1.
-            var target = (int)inch;
+            // The inch value is rounded to the nearest inch, so a width the printer reports rounded
+            // down to the millimetre (457 mm for 18 inch) still finds its inch. Only widths found in
+            // the inch list are returned. Everything else returns -1.
+            var target = (int)Math.Round(inch, 0, MidpointRounding.AwayFromZero);
             if (RollPaperInchWidthList.Contains(target))
                 rollWidthInch = RollPaperInchWidthList.FirstOrDefault(i => i == target);
 

@@ -146,6 +146,13 @@ namespace CalroVik.Models
                             p.ImageStatus.Value = PageItem.ImageState.Error;
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        // A file that can't be opened marks the page as failed, and the worker
+                        // goes on with the next page and the next file.
+                        Log.Current.Error(ex);
+                        p.ImageStatus.Value = PageItem.ImageState.Error;
+                    }
                     finally
                     {
                         pdfDoc.Unlock();
@@ -223,9 +230,7 @@ namespace CalroVik.Models
 
                     try
                     {
-                        // Always renders page index 0 of the file, although the output name uses
-                        // the item's own page index.
-                        if (pdfDoc.CreatePageThumbnailFile(0, outThumbnailPath, ThumbnailReqW, ThumbnailReqH) == false)
+                        if (pdfDoc.CreatePageThumbnailFile(pageIndex, outThumbnailPath, ThumbnailReqW, ThumbnailReqH) == false)
                         {
                             throw new Exception($"pdfDoc.CreatePageThumbnailFile [{targetPath}] page={pageIndex}");
                         }

@@ -68,10 +68,11 @@ namespace CalroVik.Models
         {
             if (apdf != null)
             {
-                // isOpened is not reset here, so after Unlock the instance still reports itself as
-                // open.
+                // After Unlock every query, render or print call answers as unopened until the
+                // next successful Lock.
                 apdf.Close();
                 apdf = null;
+                isOpened = false;
             }
         }
 

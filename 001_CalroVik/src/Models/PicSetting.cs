@@ -3184,11 +3184,18 @@ namespace CalroVik.Models
             else
             {
                 AppStatus.Current.IsDuringAcquirePrinterInfo = true;
-                await Task.Run(() =>
+                try
                 {
-                    res = this.UpdatePrinterInfo();
-                });
-                AppStatus.Current.IsDuringAcquirePrinterInfo = false;
+                    await Task.Run(() =>
+                    {
+                        res = this.UpdatePrinterInfo();
+                    });
+                }
+                finally
+                {
+                    // Cleared also when the fetch throws, so later callers do not wait forever.
+                    AppStatus.Current.IsDuringAcquirePrinterInfo = false;
+                }
             }
 
             return res;

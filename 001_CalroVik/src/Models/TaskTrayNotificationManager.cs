@@ -452,9 +452,16 @@ namespace CalroVik.Models
                                             AppStatus.Current.IsOpenFileMessageWindowCloseToReOpen = false;
 
                                             // DummyWindowの再表示するため
-                                            while (!AppStatus.Current.IsSettingsPanelInitialized || GetTotalPageCount(fileInfo.PageCount) >= THRESHOLD_ADD_PAGE_COUNT && !cancellationToken.IsCancellationRequested)
+                                            while ((!AppStatus.Current.IsSettingsPanelInitialized || GetTotalPageCount(fileInfo.PageCount) >= THRESHOLD_ADD_PAGE_COUNT) && !cancellationToken.IsCancellationRequested)
                                             {
                                                 await Task.Delay(100);
+                                            }
+
+                                            // The stop waits for this task on the UI thread, which
+                                            // the window would need.
+                                            if (cancellationToken.IsCancellationRequested)
+                                            {
+                                                break;
                                             }
 
                                             app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<AppendFileMessageWindowOpenEventArgs>>().Publish(new AppendFileMessageWindowOpenEventArgs { FileInfo = dounroadFileInfo });
@@ -605,8 +612,9 @@ namespace CalroVik.Models
                                 app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<MainWindowOpenEventArgs>>().Publish(new MainWindowOpenEventArgs { StartupParam = new StartupParam(filenames.ToArray()), IsShowSplashWindow = false });
 
                                 // Waits for the window to finish loading, so its pages show up in
-                                // PageItemCollection before addingPageCount is reset.
-                                while (app.GetAppStatusMainWindowLoadStatus() == MainWindowLoadStatus.Loading)
+                                // PageItemCollection before addingPageCount is reset. Cancellation ends
+                                // the wait, so a shutdown while loading does not hang the stop.
+                                while (!cancellationToken.IsCancellationRequested && app.GetAppStatusMainWindowLoadStatus() == MainWindowLoadStatus.Loading)
                                 {
                                     await Task.Delay(100);
                                 }

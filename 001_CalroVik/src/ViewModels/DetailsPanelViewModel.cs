@@ -62,9 +62,9 @@ namespace CalroVik.ViewModels
 
             PageItemManager.Instance.SelectedPageItems.CollectionChangedAsObservable().Subscribe(_ =>
             {
-                // The details panel only shows messages for a single selected page; with none or
-                // several, both message areas are hidden.
-                if (PageItemManager.Instance.SelectedPageItems.Count != 1)
+                // The details panel only shows messages for a single selected page; with several,
+                // both message areas are hidden. With none, the page shown is cleared below.
+                if (PageItemManager.Instance.SelectedPageItems.Count > 1)
                 {
                     IsMismatchWarningVisible.Value = false;
                     IsPrintErrorDetailVisible.Value = false;

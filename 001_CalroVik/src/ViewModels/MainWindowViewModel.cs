@@ -709,8 +709,8 @@ namespace CalroVik.ViewModels
         {
             try
             {
-                // Waits for the flag to go false, then shows the message once.
-                while (AppStatus.Current.IsApplyPrintSettingCompleted)
+                // Waits until the settings are applied, then shows the message once.
+                while (!AppStatus.Current.IsApplyPrintSettingCompleted)
                 {
                     await Task.Delay(100);
                 }
@@ -776,7 +776,7 @@ namespace CalroVik.ViewModels
                 // for the settings panel to initialize. Both rely on IsSettingsPanelInitialized.
                 var taskApplyStartupParams = Task.Run(async () =>
                 {
-                    await app.Dispatcher.InvokeAsync((Action)(async () =>
+                    await app.Dispatcher.InvokeAsync(async () =>
                     {
                         await ApplyStartupParams(isLoaded: false);
 
@@ -784,7 +784,7 @@ namespace CalroVik.ViewModels
                         {
                             app.eventAggregator.GetEvent<PubSubEvent<AppendFileMessageWindowCloseToReOpenEventArgs>>().Publish(new AppendFileMessageWindowCloseToReOpenEventArgs());
                         }
-                    }));
+                    }).Task.Unwrap();
                 });
 
                 await app.Dispatcher.InvokeAsync(async () =>
@@ -794,8 +794,9 @@ namespace CalroVik.ViewModels
                 });
 
                 // The load status is marked Loaded only after startup parameters have been
-                // applied. CloseCommand does nothing until then.
-                taskApplyStartupParams.Wait();
+                // applied. CloseCommand does nothing until then. The wait is awaited, because
+                // ApplyStartupParams runs on this thread.
+                await taskApplyStartupParams;
 
                 app.SetAppStatusMainWindowLoadStatus(MainWindowLoadStatus.Loaded);
             }

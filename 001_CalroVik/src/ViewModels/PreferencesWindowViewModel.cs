@@ -84,9 +84,9 @@ namespace CalroVik.ViewModels
             // change event so listeners reload the selected preset.
             this.ImportCommand.Subscribe(_ => { ShowSelectFileRequest.Raise(new SelectFileNotification() { Filter = Resources.IDS_File_Filter_PresetFile_Extension + "|*.json" }, n => { AppStatus.Current.IsDuringImportPreset = true; if (!PresetSettingManager.Instance.IsCurrentSettingSelected) { PresetSettingManager.Instance.SelectCurrentSetting(); } AppStatus.Current.IsDuringImportPreset = false; bool result = false; try { result = PresetSettingManager.Instance.ReadPresetSettingsFile(n.SelectedFilePath); } catch (Exception) { this.ShowMessage(MessageIds.A01); return; } if (result == false) { this.ShowMessage(MessageIds.A03); return; } this.IsSucceedImport = true; PresetSettingManager.Instance.RefreshDummyPresetSettingsWhenClosePresetManagement(); EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<SelectedPresetSettingChangedEventArgs>>().Publish(new SelectedPresetSettingChangedEventArgs()); }); });
             this.ExportCommand = new ReactiveCommand().AddTo(this.Disposable);
-            // The save callback passes TargetFilePath straight to WritePresetSettingsFile; unlike
-            // import, no exception is caught here and no message is shown.
-            this.ExportCommand.Subscribe(_ => { ShowSaveFileRequest.Raise(new SaveFileNotification() { Filter = Resources.IDS_File_Filter_PresetFile_Extension + "|*.json" }, n => { PresetSettingManager.Instance.WritePresetSettingsFile(n.TargetFilePath); }); });
+            // The save callback passes TargetFilePath straight to WritePresetSettingsFile; a file
+            // that can't be written shows E07, as other unexpected errors do.
+            this.ExportCommand.Subscribe(_ => { ShowSaveFileRequest.Raise(new SaveFileNotification() { Filter = Resources.IDS_File_Filter_PresetFile_Extension + "|*.json" }, n => { try { PresetSettingManager.Instance.WritePresetSettingsFile(n.TargetFilePath); } catch (Exception) { this.ShowMessage(MessageIds.E07, new[] { (-1).ToString() }); } }); });
             this.RestoreDefaultSettingCommand = new ReactiveCommand().AddTo(this.Disposable);
             // C13 asks for confirmation; only a positive answer restores the defaults, and any
             // other answer changes nothing.

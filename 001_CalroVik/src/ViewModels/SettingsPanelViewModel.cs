@@ -97,10 +97,10 @@ namespace CalroVik.ViewModels
         {
             this.isLoading = true;
             IsUpdating.Value = true;
-            // This mirrors IsUpdating into the shared application status on every change,
-            // including the initial true set just above.
+            // This mirrors IsUpdating, inverted, into the shared application status on every
+            // change, including the initial true set just above.
             IsUpdating.Subscribe(_ => {
-                AppStatus.Current.IsApplyPrintSettingCompleted = IsUpdating.Value;
+                AppStatus.Current.IsApplyPrintSettingCompleted = !IsUpdating.Value;
             });
 
             AppStatus.Current.IsSettingsPanelInitialized = false;
@@ -856,14 +856,19 @@ namespace CalroVik.ViewModels
             this.isLoading = true;
             IsUpdating.Value = true;
 
-            // InvokeAsync with an async lambda returns once the lambda reaches its first await, so
-            // isLoading may be cleared below while LoadInitializeSettingValue is still awaiting
-            // UpdatePrinterInfo. Anything that relies on isLoading being true until the printer
-            // info is loaded can therefore run earlier than expected.
-            await (Application.Current as App).Dispatcher.InvokeAsync( async () => {
-                InitializePicSetting();
-                await LoadInitializeSettingValue();
-            });
+            // The task of the async lambda is awaited too, so isLoading stays true until the
+            // printer info is loaded. A failed load is logged and the panel is still released.
+            try
+            {
+                await (Application.Current as App).Dispatcher.InvokeAsync( async () => {
+                    InitializePicSetting();
+                    await LoadInitializeSettingValue();
+                }).Task.Unwrap();
+            }
+            catch (Exception ex)
+            {
+                Log.Current.Error(ex);
+            }
             this.isLoading = false;
             IsUpdating.Value = false;
             AppStatus.Current.IsSettingsPanelInitialized = true;

@@ -48,7 +48,7 @@ namespace CalroVik.ViewModels
             {
                 notifyIcon.Dispose();
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -98,7 +98,9 @@ namespace CalroVik.ViewModels
             else if(msg == WindowMessageUtil.WM_WAITMAINWINDOWSTARTED)
             {
                 // Returns 0 once the main window reports Loaded and -1 before that, so the sender
-                // can tell whether to wait and retry.
+                // can tell whether to wait and retry. Handled keeps default processing from
+                // answering instead.
+                handled = true;
                 return (IntPtr)((Application.Current as App).GetAppStatusMainWindowLoadStatus() == MainWindowLoadStatus.Loaded ? 0 : -1);
             }
             return IntPtr.Zero;

@@ -78,6 +78,10 @@ namespace CalroVik.Tests.Pages
             Assert.Equal(new[] { new Size(210, 297), new Size(914, 1292) }, pages.Select(p => p.MediaSizeMM.Value));
             Assert.Equal(new[] { MediaId.A4, MediaId.A0_Super }, pages.Select(p => p.MediaId.Value).ToArray());
             Assert.Single(pages.Select(p => p.GroupId.Value).Distinct());
+            var document = new PdfDoc(this.pdf);
+            Assert.True(document.Lock());
+            document.Unlock();
+            Assert.Equal(0, document.GetNumPages());
             var text = Path.Combine(TestSupport.Scratch, "a.txt");
             File.WriteAllText(text, "text");
             Assert.ThrowsAny<Exception>(() => PageItemManager.GeneratePageItems(text));
@@ -121,6 +125,8 @@ namespace CalroVik.Tests.Pages
                 Assert.Equal(("Roll Paper Width (Roll Paper 1)", "24 in (610 mm)"), (details.PaperSourceName.Value, details.PaperSizeString.Value));
                 AppSettings.Current.Data.Unit = UnitType.Inch;
                 Assert.Equal("Super A0 (35.98 inch x 50.87 inch)", details.ThumbnailPageSizeString.Value);
+                PageItemManager.Instance.SelectedPageItems.Clear();
+                Assert.Equal((null, string.Empty), (details.ThumbnailPageItem.Value, details.ThumbnailPageSizeString.Value));
             }
             finally
             {
@@ -149,6 +155,7 @@ namespace CalroVik.Tests.Pages
             Assert.Equal(MediaId.Unknown, new Size(212, 297).GetMatchedMediaId());
             Assert.Equal(MediaId.ARCH_D, new Size(609.6, 914.4).GetMatchedMediaId());
             Assert.Equal(MediaId.A1_Super, new Size(610, 914).GetMatchedMediaId());
+            Assert.Equal(MediaId.ARCH_D, new Size(24 * 25.4, 36 * 25.4).GetMatchedMediaId());
             Assert.Equal(MediaId.B1_Landscape, new Size(1030, 728).GetMatchedMediaId());
             Assert.Equal(MediaId.B1, new Size(728, 1030).GetMatchedMediaId());
         }
@@ -165,6 +172,8 @@ namespace CalroVik.Tests.Pages
             Assert.Equal((false, true, false), (Rule("IsRollOver", 610, 609.6M), Rule("IsRollOver", 610.1M, 609.6M), Rule("IsRollOver", 999, 123.4M)));
             Assert.Equal((false, false, true), (Rule("IsRollMismatched", 609.6M, 609.6M), Rule("IsRollMismatched", 610, 609.6M), Rule("IsRollMismatched", 609.5M, 609.6M)));
             Assert.Equal((610M, 594M, -1M), (MismatchChecker.GetRoundedRollWidthValue(609.6M), MismatchChecker.GetRoundedRollWidthValue(594), MismatchChecker.GetRoundedRollWidthValue(123.4M)));
+            // An inch roll reported rounded down to the millimetre is still that roll; 39 in has widths of its own.
+            Assert.Equal((457.2M, 330.2M, 991M), (MismatchChecker.GetRoundedRollWidthValue(457), MismatchChecker.GetRoundedRollWidthValue(329), MismatchChecker.GetRoundedRollWidthValue(990.6M)));
         }
 
         [Fact]

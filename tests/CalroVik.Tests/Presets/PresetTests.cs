@@ -62,6 +62,7 @@ namespace CalroVik.Tests.Presets
             Edit("layout", () => panel.ActiveLayout.Value = LayoutEnum.UserWidth);
             Edit("layoutWidth", () => panel.LayoutWidth.Value = 420);
             Edit("copiesCount", () => panel.CopiesCount.Value = 3);
+            Assert.True(AppStatus.Current.IsApplyPrintSettingCompleted);
 
             var driver = TestSupport.Driver(panel.PicSetting);
             Assert.Equal(new[] { 393, 2 }, new[] { driver.Media, driver.PageLine });
