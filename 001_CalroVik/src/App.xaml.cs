@@ -370,8 +370,9 @@ namespace CalroVik
                         {
                             EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<StartupParamsChangedEventArgs>>().Publish(new StartupParamsChangedEventArgs());
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            Log.Current.Error(ex);
                         }
                     }
                 }));
@@ -430,6 +431,7 @@ namespace CalroVik
             });
 
             prepareCompleted.WaitOne();
+            prepareCompleted.Dispose();
             if (isPrinterNotExists)
             {
                 ShowMessage.Show(null, MessageIds.E02);

@@ -57,9 +57,9 @@ namespace CalroVik.Behaviors
             foreach (var items in collection)
             {
                 RoutedCommand routedCommand = items.Key as RoutedCommand;
-                if (routedCommand == null) return;
+                if (routedCommand == null) continue;
                 ICommand command = items.Value as ICommand;
-                if (command == null) return;
+                if (command == null) continue;
 
                 RegisterCommandBinding(element, routedCommand, command);
             }

@@ -143,6 +143,11 @@ namespace CalroVik.Models
         /// </summary>
         private CancellationTokenSource cts = new CancellationTokenSource();
         /// <summary>
+        /// Held while the busy flag and the queue are changed together, so the flag is never
+        /// cleared while a page is queued.
+        /// </summary>
+        private readonly object busyLock = new object();
+        /// <summary>
         /// コンストラクタ(Singleton)
         /// </summary>
         private MismatchChecker()
@@ -192,8 +197,11 @@ namespace CalroVik.Models
                 return;
             // The busy flag is raised before the item is queued, so the UI never sees the queue
             // non-empty while the flag is still false.
-            AppStatus.Current.IsCheckingMismatch = true;
-            bc.Add(pageItem);
+            lock (busyLock)
+            {
+                AppStatus.Current.IsCheckingMismatch = true;
+                bc.Add(pageItem);
+            }
         }
         #endregion
         private void Run()
@@ -220,10 +228,13 @@ namespace CalroVik.Models
 
                     // The flag is cleared only when the queue has drained. Any other exception
                     // from CheckMismatch is not caught here and would end the consumer task.
-                    if (bc.Count <= 0)
+                    lock (busyLock)
                     {
-                        Log.Current.Debug("Mismatch Check is Completed.");
-                        AppStatus.Current.IsCheckingMismatch = false;
+                        if (bc.Count <= 0)
+                        {
+                            Log.Current.Debug("Mismatch Check is Completed.");
+                            AppStatus.Current.IsCheckingMismatch = false;
+                        }
                     }
                 }
                 catch (OperationCanceledException)
@@ -250,9 +261,9 @@ namespace CalroVik.Models
             {
                 try
                 {
-                    // Take has no token here, so if the consumer empties the queue between the
-                    // Count test and this call, Take blocks until another page is added.
-                    bc.Take();
+                    // TryTake does not block, so a consumer that empties the queue between the
+                    // Count test and this call only ends the loop.
+                    bc.TryTake(out _);
                 }
                 catch (Exception ex)
                 {

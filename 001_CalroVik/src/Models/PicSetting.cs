@@ -922,6 +922,10 @@ namespace CalroVik.Models
                         {
                             err = this._drvSetting.SetPageSize(targetHeight, targetWidth);
                         }
+                        if (err != PICERROR_NOERROR)
+                        {
+                            return false;
+                        }
 
                         if (this.IsPSUnit && isRotated)
                         {

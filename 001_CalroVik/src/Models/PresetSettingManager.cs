@@ -539,6 +539,7 @@ namespace CalroVik.Models
             {
                 Log.Current.Error(e.Message);
                 Log.Current.Warn("Preset Settings File Write Error!");
+                throw;
             }
         }
 
@@ -615,9 +616,8 @@ namespace CalroVik.Models
                 // GetDefaultCurrentSetting is never taken.
                 settings.Insert(0, currentSetting ?? GetDefaultCurrentSetting());
 
-                // tmpId is the stored value written back unchanged, so the selection still points
-                // at the source preset rather than the new entry.
-                AppSettings.Current.Data.SelectedPresetId = tmpId;     //　現在の設定を選択中にしておく
+                // The new entry becomes the selection.
+                AppSettings.Current.Data.SelectedPresetId = newId;     //　現在の設定を選択中にしておく
             }
             //ロール幅に0が混じっていたら1（PRESET_ROLLWIDTH_DEFAULT_VALUE）に更新
             if (settings.Any(s => s.RollWidthId <= 0))

@@ -105,11 +105,12 @@ namespace CalroVik.Models
         }
 
         /// <summary>
-        /// Stops the queues only if they were started, then removes the temporary folder owned by
-        /// appTemp.
+        /// Stops the watchers, then the queues only if they were started, then removes the
+        /// temporary folder owned by appTemp.
         /// </summary>
         public void Dispose()
         {
+            FinalizeFileSystemWatcher();
             if (IsShowMessageQueueStarted)
             {
                 StopShowMessageQueue();

@@ -889,7 +889,7 @@ namespace CalroVik.ViewModels
                     if (SelectedPreset.Value == null)
                     {
                         var p = PresetSettingManager.Instance.PresetSettingsForPresetListBind.FirstOrDefault(x => x.PresetId.Equals(preset.PresetId));
-                        SetPreset(p);
+                        SelectedPreset.Value = p;
                     }
                     // Current preset have not been applied.
                     // because MainWindowViewModel.SelectedPreset.Subscribe's PresetSettingManager.Instance.CurrentPreset.Value is null.

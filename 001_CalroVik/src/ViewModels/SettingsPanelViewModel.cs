@@ -711,6 +711,7 @@ namespace CalroVik.ViewModels
 
             RollPaperSizeValue.Value = preset.RollWidthId;
             CoreceRollWidthId();
+            AppStatus.Current.CurrentRollPaperWidth = PicSetting.Current.GetRollWidth(RollPaperSizeValue.Value);
 
             // SettingPanelのバインディング反映（Notify）要求イベントを送出
             OnPropertyChanged(new PropertyChangedEventArgs("PresetPrinter"));

@@ -171,6 +171,8 @@ namespace CalroVik.Tests.Presets
             Assert.Equal((byte)'[', File.ReadAllBytes(path)[0]); // no byte order mark
             var exported = JsonConvert.DeserializeObject<List<PresetSetting>>(File.ReadAllText(path));
             Assert.Equal(new[] { "Template1 (CAD)", "Template2 (Poster)" }, exported.Select(x => x.PresetName));
+            // A file that can't be written is an error the command can report.
+            Assert.ThrowsAny<IOException>(() => this.manager.WritePresetSettingsFile(Path.Combine(TestSupport.Scratch, "missing", "export.json")));
         }
 
         [Fact]
