@@ -94,8 +94,7 @@ namespace CalroVik
             // start without the pool's ramp-up delay. The I/O completion thread minimum stays
             // unchanged.
             ThreadPool.GetMinThreads(out var _, out var iocpThreads);
-            var workerThreads = App.WorkerThreadNum;
-            ThreadPool.SetMinThreads(workerThreads, iocpThreads);
+            ThreadPool.SetMinThreads(App.WorkerThreadNum, iocpThreads);
         }
 
         protected override async void OnStartup(StartupEventArgs e)
@@ -223,8 +222,7 @@ namespace CalroVik
         {
 #pragma warning disable CS0618 // 型またはメンバーが旧型式です
             _ = PicSetting.Current;
-            var isExists = true;
-            isExists = PicSetting.Current.IsPrinterDriverInstalled;
+            var isExists = PicSetting.Current.IsPrinterDriverInstalled;
 #pragma warning restore CS0618 // 型またはメンバーが旧型式です
             await Task.Delay(1);
             return isExists;

@@ -347,8 +347,7 @@ namespace CalroVik.Models
             #endregion
 
             #region Roll1 Winder.
-            // 530 is the PaperSource value tested for this winder check. It is used as it stands.
-            if (preset.PaperSource == 530 && printerInfo.IsValid && AppStatus.Current.IsPrinterWinder)
+            if (preset.PaperSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER && printerInfo.IsValid && AppStatus.Current.IsPrinterWinder)
             {
                 pageItem.CurrentPrintStatus.Value = PrintStatus.Pending; // 印刷待機状態にする
                 pageItem.MismatchState.Value = MismatchPendingStatus.W06_PrinterWinderMismatch;
@@ -414,7 +413,7 @@ namespace CalroVik.Models
             var printerMaxValue = Math.Max(printerPaperWidth, printerPaperHeight);
 
             decimal pageWidth = 0.0M, pageHeight = 0.0M;
-            decimal pristWidth = 0.0M, pristHeight = 0.0M;
+            decimal pageMinValue = 0.0M, pageMaxValue = 0.0M;
 
             // This is true when the source is wider than it is tall and is not B1 landscape. Width
             // and height of the standard size are then swapped to match the page.
@@ -526,8 +525,8 @@ namespace CalroVik.Models
             #endregion
             // The short and long sides are used when auto rotation lets the page turn to fit the
             // paper.
-            pristWidth = Math.Min(pageWidth, pageHeight);
-            pristHeight = Math.Max(pageWidth, pageHeight);
+            pageMinValue = Math.Min(pageWidth, pageHeight);
+            pageMaxValue = Math.Max(pageWidth, pageHeight);
 
             Log.Current.Debug($"Printer Info IsValid = {printerInfo.IsValid}");
             Log.Current.Debug($"Printer Paper Width = {printerPaperWidth}");
@@ -545,7 +544,7 @@ namespace CalroVik.Models
                     if (preset.IsAutoRotation)
                     {
                         // With rotation, only the short side has to fit across the roll.
-                        if (IsRollOver(pristWidth, printerPaperWidth))
+                        if (IsRollOver(pageMinValue, printerPaperWidth))
                         {
                             pageItem.CurrentPrintStatus.Value = PrintStatus.Pending; // 印刷待機状態にする
                             pageItem.MismatchState.Value = MismatchPendingStatus.W02_PageSizeOutOfBounds;
@@ -574,7 +573,7 @@ namespace CalroVik.Models
                     #region 枚葉
                     // Cut sheets are compared side by side. With rotation, the short side is
                     // compared with the short side and the long side with the long side.
-                    if (preset.IsAutoRotation && ((printerMaxValue < pristHeight) || (printerMinValue < pristWidth)))
+                    if (preset.IsAutoRotation && ((printerMaxValue < pageMaxValue) || (printerMinValue < pageMinValue)))
                     {
                         pageItem.CurrentPrintStatus.Value = PrintStatus.Pending; // 印刷待機状態にする
                         pageItem.MismatchState.Value = MismatchPendingStatus.W02_PageSizeOutOfBounds;
@@ -632,7 +631,7 @@ namespace CalroVik.Models
                     #region 枚葉
                     // Exact decimal equality is used, so a page 0.1 mm away from the sheet size is
                     // held as a mismatch.
-                    if (preset.IsAutoRotation && ((printerMaxValue != pristHeight) || (printerMinValue != pristWidth)))
+                    if (preset.IsAutoRotation && ((printerMaxValue != pageMaxValue) || (printerMinValue != pageMinValue)))
                     {
                         pageItem.CurrentPrintStatus.Value = PrintStatus.Pending; // 印刷待機状態にする
                         pageItem.MismatchState.Value = MismatchPendingStatus.W03_PageSizeMismatch;

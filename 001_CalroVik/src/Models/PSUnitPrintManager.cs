@@ -327,19 +327,19 @@ namespace CalroVik.Models
         {
             string targetValue = "";
 
-            if (activeAutoCut == 1)
+            if (activeAutoCut == PicSetting.PIC_ROLLAUTOCUT_OFF)
             {
                 targetValue = SEPT_AUTO_CUT_OFF;
             }
-            else if (activeAutoCut == 6)
+            else if (activeAutoCut == PicSetting.PIC_ROLLAUTOCUT_NORMAL)
             {
                 targetValue = SEPT_AUTO_CUT_NORMAL;
             }
-            else if (activeAutoCut == 2)
+            else if (activeAutoCut == PicSetting.PIC_ROLLAUTOCUT_ONE)
             {
                 targetValue = SEPT_AUTO_CUT_SINGLE;
             }
-            else if (activeAutoCut == 3)
+            else if (activeAutoCut == PicSetting.PIC_ROLLAUTOCUT_TWO)
             {
                 targetValue = SEPT_AUTO_CUT_DOUBLE;
             }
@@ -383,15 +383,15 @@ namespace CalroVik.Models
         {
             string targetValue = "";
 
-            if (activeSource == 4)
+            if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_AUTO_SHEET)
             {
                 targetValue = SEPT_INPUT_SLOT_SHEET;
             }
-            else if (activeSource == 530)
+            else if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER)
             {
                 targetValue = SEPT_INPUT_SLOT_ROLL1;
             }
-            else if (activeSource == 532)
+            else if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
             {
                 targetValue = SEPT_INPUT_SLOT_ROLL2;
             }

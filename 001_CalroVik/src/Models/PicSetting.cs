@@ -528,14 +528,14 @@ namespace CalroVik.Models
                     {
                         ratio = (decimal)rollWidth / orgw;
                         w = rollWidth;
-                        h = (int)((decimal)orgh * ratio);
+                        h = (int)(orgh * ratio);
                         this._drvSetting.Orientation = sizeInfo.IsOrgLand ? PIC_ORIENTATION_LANDSCAPE : PIC_ORIENTATION_PORTRAIT;
                     }
                     else
                     {
                         ratio = (decimal)rollWidth / orgh;
                         w = rollWidth;
-                        h = (int)((decimal)orgw * ratio);
+                        h = (int)(orgw * ratio);
                         this._drvSetting.Orientation = sizeInfo.IsOrgLand ? PIC_ORIENTATION_PORTRAIT : PIC_ORIENTATION_LANDSCAPE;
                     }
 
@@ -842,7 +842,7 @@ namespace CalroVik.Models
                     // Only the longer and the shorter side are used from this call, so which out
                     // value holds the height does not matter here. At the later call the first out
                     // value is taken as height.
-                    this._drvSpec.ToPageSizeName(this._activeDefinedSize, out var outWidth, out var outHeight);
+                    this._drvSpec.ToPageSizeName(this._activeDefinedSize, out var outHeight, out var outWidth);
                     int long_length = (outWidth > outHeight) ? outWidth : outHeight;
                     int short_length = (outWidth > outHeight) ? outHeight : outWidth;
                     int rollWidth = (int)(MismatchChecker.GetRoundedRollWidthValue(PrinterInfo.PaperWidth / 10m) * 10);//ロール幅
@@ -1051,8 +1051,8 @@ namespace CalroVik.Models
                         return false;
                     }
 
-                    int targetWidth_tmp = 0;
-                    int targetHeight_tmp = 0;
+                    int pageWidth = 0;
+                    int pageHeight = 0;
                     Size size;
 
                     // These sizes feed only the rotation test below. Each is cut to whole
@@ -1063,26 +1063,25 @@ namespace CalroVik.Models
                     {
                         //mediaidから取得
                         size = sizeInfo.MediaId.GetMediaSize();
-                        targetWidth_tmp = ((int)size.Width) * 10;
-                        targetHeight_tmp = ((int)size.Height) * 10;
+                        pageWidth = ((int)size.Width) * 10;
+                        pageHeight = ((int)size.Height) * 10;
                     }
                     else if (sizeInfo.FileType == FileType.Pdf)
                     {
                         size = sizeInfo.MediaSizeMM;
-                        targetWidth_tmp = ((int)size.Width) * 10;
-                        size = sizeInfo.MediaSizeMM;
-                        targetHeight_tmp = ((int)size.Height) * 10;
+                        pageWidth = ((int)size.Width) * 10;
+                        pageHeight = ((int)size.Height) * 10;
                     }
                     else if (sizeInfo.FileType == FileType.Jpeg
                              || sizeInfo.FileType == FileType.Tiff)
                     {
                         size = sizeInfo.ImageInfo.ImageSize;
-                        targetWidth_tmp = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width) * 10;
-                        targetHeight_tmp = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height) * 10;
+                        pageWidth = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width) * 10;
+                        pageHeight = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height) * 10;
                     }
 
-                    int long_length = (targetWidth_tmp > targetHeight_tmp) ? targetWidth_tmp : targetHeight_tmp;
-                    int short_length = (targetWidth_tmp > targetHeight_tmp) ? targetHeight_tmp : targetWidth_tmp;
+                    int long_length = (pageWidth > pageHeight) ? pageWidth : pageHeight;
+                    int short_length = (pageWidth > pageHeight) ? pageHeight : pageWidth;
                     int rollWidth = (int)(MismatchChecker.GetRoundedRollWidthValue(this.PrinterInfo.PaperWidth / 10m) * 10);//ロール幅
                     bool isRotated = false;
                     if (PicSetting.Current.IsAutoRotate)
@@ -1119,14 +1118,14 @@ namespace CalroVik.Models
                     int srcWidth = sizeInfo.OrgWidth;
                     int srcHeight = sizeInfo.OrgHeight;
                     Log.Current.Debug($"- Layout[{this._activeLayout}] OutputWH[{srcWidth},{srcHeight}]");
-                    int svWidth = 0;
-                    int svHeight = 0;
-                    int svTargetWidth = 0;
-                    int svTargetHeight = 0;
+                    int minUserW = 0;
+                    int minUserH = 0;
+                    int maxUserW = 0;
+                    int maxUserH = 0;
                     // Original size is clamped to both the minimum and the maximum user size.
                     // Scale stays 100 whatever the clamp, and a clamped page gets uncentred
                     // bounds.
-                    err = this._drvSpec.GetUserDefinedPaperSizeRange(ref svHeight, ref svWidth, ref svTargetHeight, ref svTargetWidth);
+                    err = this._drvSpec.GetUserDefinedPaperSizeRange(ref minUserH, ref minUserW, ref maxUserH, ref maxUserW);
                     if (err != PICERROR_NOERROR)
                     {
                         return false;
@@ -1134,28 +1133,28 @@ namespace CalroVik.Models
 
                     int outputWidth = isRotated ? srcHeight : srcWidth;
                     int outputHeight = isRotated ? srcWidth : srcHeight;
-                    if (outputWidth < svWidth)
+                    if (outputWidth < minUserW)
                     {
-                        Log.Current.Debug($"- srcWidth[{outputWidth}]->[{svWidth}](correct min-limit)");
-                        outputWidth = svWidth;
+                        Log.Current.Debug($"- srcWidth[{outputWidth}]->[{minUserW}](correct min-limit)");
+                        outputWidth = minUserW;
                     }
 
-                    if (outputWidth > svTargetWidth)
+                    if (outputWidth > maxUserW)
                     {
-                        Log.Current.Debug($"- srcWidth[{outputWidth}]->[{svTargetWidth}](correct max-limit)");
-                        outputWidth = svTargetWidth;
+                        Log.Current.Debug($"- srcWidth[{outputWidth}]->[{maxUserW}](correct max-limit)");
+                        outputWidth = maxUserW;
                     }
 
-                    if (outputHeight < svHeight)
+                    if (outputHeight < minUserH)
                     {
-                        Log.Current.Debug($"- srcHeight[{outputHeight}]->[{svHeight}](correct min-limit)");
-                        outputHeight = svHeight;
+                        Log.Current.Debug($"- srcHeight[{outputHeight}]->[{minUserH}](correct min-limit)");
+                        outputHeight = minUserH;
                     }
 
-                    if (outputHeight > svTargetHeight)
+                    if (outputHeight > maxUserH)
                     {
-                        Log.Current.Debug($"- srcHeight[{outputHeight}]->[{svTargetHeight}](correct max-limit)");
-                        outputHeight = svTargetHeight;
+                        Log.Current.Debug($"- srcHeight[{outputHeight}]->[{maxUserH}](correct max-limit)");
+                        outputHeight = maxUserH;
                     }
 
                     if (srcWidth != outputWidth || srcHeight != outputHeight)
@@ -1224,11 +1223,11 @@ namespace CalroVik.Models
                         int srcWidth = (sizeInfo.IsOrgLand ? sizeInfo.OrgHeight : sizeInfo.OrgWidth);
                         int srcHeight = (sizeInfo.IsOrgLand ? sizeInfo.OrgWidth : sizeInfo.OrgHeight);
                         Log.Current.Debug($"- Layout[{this._activeLayout}] OutputWH[{srcWidth},{srcHeight}]");
-                        int svWidth = 0;
-                        int svHeight = 0;
-                        int svTargetWidth = 0;
-                        int svTargetHeight = 0;
-                        err = this._drvSpec.GetUserDefinedPaperSizeRange(ref svHeight, ref svWidth, ref svTargetHeight, ref svTargetWidth);
+                        int minUserW = 0;
+                        int minUserH = 0;
+                        int maxUserW = 0;
+                        int maxUserH = 0;
+                        err = this._drvSpec.GetUserDefinedPaperSizeRange(ref minUserH, ref minUserW, ref maxUserH, ref maxUserW);
                         if (err != PICERROR_NOERROR)
                         {
                             return false;
@@ -1236,28 +1235,28 @@ namespace CalroVik.Models
 
                         int outputWidth = srcWidth;
                         int outputHeight = srcHeight;
-                        if (outputWidth < svWidth)
+                        if (outputWidth < minUserW)
                         {
-                            Log.Current.Debug($"- srcWidth[{outputWidth}]->[{svWidth}](correct min-limit)");
-                            outputWidth = svWidth;
+                            Log.Current.Debug($"- srcWidth[{outputWidth}]->[{minUserW}](correct min-limit)");
+                            outputWidth = minUserW;
                         }
 
-                        if (outputWidth > svTargetWidth)
+                        if (outputWidth > maxUserW)
                         {
-                            Log.Current.Debug($"- srcWidth[{outputWidth}]->[{svTargetWidth}](correct max-limit)");
-                            outputWidth = svTargetWidth;
+                            Log.Current.Debug($"- srcWidth[{outputWidth}]->[{maxUserW}](correct max-limit)");
+                            outputWidth = maxUserW;
                         }
 
-                        if (outputHeight < svHeight)
+                        if (outputHeight < minUserH)
                         {
-                            Log.Current.Debug($"- srcHeight[{outputHeight}]->[{svHeight}](correct min-limit)");
-                            outputHeight = svHeight;
+                            Log.Current.Debug($"- srcHeight[{outputHeight}]->[{minUserH}](correct min-limit)");
+                            outputHeight = minUserH;
                         }
 
-                        if (outputHeight > svTargetHeight)
+                        if (outputHeight > maxUserH)
                         {
-                            Log.Current.Debug($"- srcHeight[{outputHeight}]->[{svTargetHeight}](correct max-limit)");
-                            outputHeight = svTargetHeight;
+                            Log.Current.Debug($"- srcHeight[{outputHeight}]->[{maxUserH}](correct max-limit)");
+                            outputHeight = maxUserH;
                         }
 
                         if (srcWidth != outputWidth || srcHeight != outputHeight)
@@ -1333,8 +1332,8 @@ namespace CalroVik.Models
                 this._activePrinter = value;
 
                 //プリンター選択後のPicInitでしか設定が使えないため
-                bool err = this._picLib.Init(this._activePrinter);
-                Log.Current.Info($"Pic.Init: Printer=[{this._activePrinter}],init=[{err}]");
+                bool isInitialized = this._picLib.Init(this._activePrinter);
+                Log.Current.Info($"Pic.Init: Printer=[{this._activePrinter}],init=[{isInitialized}]");
                 // Every model flag is cleared first, so a failed Init leaves all of them false.
                 this._isForcePrinterRollWidth = false;
                 this._isEpicBorderless = false;
@@ -1342,7 +1341,7 @@ namespace CalroVik.Models
                 this._isMultiRoll = false;
                 this._isLineDrawDefault = false;
                 this._isForceUserPaperID = false;
-                if (err)
+                if (isInitialized)
                 {
                     var deviceId = this._picLib.GetDeviceID(this._activePrinter);
                     // Device ids are matched here without regard to case.
@@ -1513,9 +1512,8 @@ namespace CalroVik.Models
             {
                 if (this.ConvertSourceKind(this._activeSource) != PrinterInfo.SourceKindEnum.RollPaper)
                 {
-                    // Bit 4 is the same value PICEX_BPROP_LONGPAPER holds. The first source with
-                    // it set is chosen when the active source is not a roll.
-                    var src = this._sourceList.FirstOrDefault(x => (x.Attr & 4) == 4);
+                    // The first long-paper source is chosen when the active source is not a roll.
+                    var src = this._sourceList.FirstOrDefault(x => (x.Attr & PICEX_BPROP_LONGPAPER) == PICEX_BPROP_LONGPAPER);
 
                     //BUG_3949
                     //マニュアルフィードが表示されるのは2000mmロール以上
@@ -1573,7 +1571,7 @@ namespace CalroVik.Models
             else
             {
                 // Any other layout, OriginalSize included, turns driver scaling off with mode 0.
-                int zoom = 0;
+                int zoom = PICEX_REDUCE_ENLARGE_DISABLE;
                 this._drvSetting.SetReduceEnlarge(zoom, 0);
                 this.ClearActiveDefinedSize();
                 this.ClearUserWidthAndHeight();
@@ -2076,7 +2074,7 @@ namespace CalroVik.Models
                                 colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                             }
 
-                            if (colorManageType == 00
+                            if (colorManageType == 0
                                 || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                             {
                                 colorManageType = PIC_COLORMANAGEMENTEX_DCM_AUTO;
@@ -2116,7 +2114,7 @@ namespace CalroVik.Models
                                 }
                             }
 
-                            if (colorManageType == 00
+                            if (colorManageType == 0
                                 || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                             {
                                 colorManageType = PIC_COLORMANAGEMENTEX_DCM_AUTO;
@@ -2149,7 +2147,7 @@ namespace CalroVik.Models
                             colorManageType = PIC_COLORMANAGEMENTEX_CAD;
                         }
 
-                        if (colorManageType == 00
+                        if (colorManageType == 0
                             || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
@@ -2181,7 +2179,7 @@ namespace CalroVik.Models
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                         }
 
-                        if (colorManageType == 00
+                        if (colorManageType == 0
                             || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_AUTO;
@@ -2210,7 +2208,7 @@ namespace CalroVik.Models
                             colorManageType = PIC_COLORMANAGEMENTEX_CAD;
                         }
 
-                        if (colorManageType == 00
+                        if (colorManageType == 0
                             || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
@@ -2346,7 +2344,7 @@ namespace CalroVik.Models
                             colorManageType = PIC_COLORMANAGEMENTEX_GIS;
                         }
 
-                        if (colorManageType == 00
+                        if (colorManageType == 0
                             || !this._drvSpec.ColorManagementExList.Contains(colorManageType))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
@@ -3059,7 +3057,6 @@ namespace CalroVik.Models
         {
             if (!string.IsNullOrEmpty(device))
             {
-                var nei = PIC_DEFAULT_ROLL_WIDTH_ID_HIROSHIGE;
                 if (device.Equals("EPSON SC-T7700D Series", StringComparison.OrdinalIgnoreCase)
                     || device.Equals("EPSON SC-P8500D Series", StringComparison.OrdinalIgnoreCase)
                     || device.Equals("EPSON SC-T5700D Series", StringComparison.OrdinalIgnoreCase)
@@ -3073,7 +3070,7 @@ namespace CalroVik.Models
                     || device.Equals("EPSON SC-T7700DM Series", StringComparison.OrdinalIgnoreCase)
                     || device.Equals("EPSON SC-P8500DM Series", StringComparison.OrdinalIgnoreCase))
                 {
-                    return nei;
+                    return PIC_DEFAULT_ROLL_WIDTH_ID_HIROSHIGE;
                 }
                 else
                 {
@@ -3331,15 +3328,15 @@ namespace CalroVik.Models
             int i;
             if (this.IsOperaRoll)//ロール幅拡大
             {
-                int[] ARSZ =
+                int[] borderlessRollWidths =
                     {
                         2540, 3000, 3290, 4064, 4318, 5150,
                         5940, 6096, 7280, 8410, 9144, 10300,
                         11176,
                     };
-                for (i = 0; i < ARSZ.Length; i++)
+                for (i = 0; i < borderlessRollWidths.Length; i++)
                 {
-                    if (nWidth >= ARSZ[i] - 15 && nWidth <= ARSZ[i] + 15)
+                    if (nWidth >= borderlessRollWidths[i] - 15 && nWidth <= borderlessRollWidths[i] + 15)
                     {
                         return true;
                     }
@@ -3349,14 +3346,14 @@ namespace CalroVik.Models
             }
             else//ロール幅拡大ナシ
             {
-                int[] ARSZ =
+                int[] borderlessRollWidths =
                     {
                         2540, 3000, 3290, 4064, 4318, 5000, 5080, 5150,
                         5940, 6096, 7000, 7280, 8410, 9144, 10300, 11176,
                     };
-                for (i = 0; i < ARSZ.Length; i++)
+                for (i = 0; i < borderlessRollWidths.Length; i++)
                 {
-                    if (nWidth >= ARSZ[i] - 15 && nWidth <= ARSZ[i] + 15)
+                    if (nWidth >= borderlessRollWidths[i] - 15 && nWidth <= borderlessRollWidths[i] + 15)
                     {
                         return true;
                     }
@@ -3417,8 +3414,8 @@ namespace CalroVik.Models
             // A reported width of 0 leaves that roll's id untouched.
             if (paperWidth != 0)
             {
-                int nei1r = 0;
-                int nei1w = 0;
+                int fallbackRollId1 = 0;
+                int fallbackWidth1 = 0;
                 foreach (var rollName in this._drvSpec.RollSizeList)
                 {
                     id = this._drvSpec.ToRollSizeID(rollName);
@@ -3433,17 +3430,17 @@ namespace CalroVik.Models
                             valid = true;
                         }
 
-                        if (width <= paperWidth && nei1w <= width)
+                        if (width <= paperWidth && fallbackWidth1 <= width)
                         {
-                            nei1w = width;
-                            nei1r = id;
+                            fallbackWidth1 = width;
+                            fallbackRollId1 = id;
                         }
                     }
                 }
 
-                if (!valid && nei1r != 0)
+                if (!valid && fallbackRollId1 != 0)
                 {
-                    this._rollWidthId1 = nei1r;
+                    this._rollWidthId1 = fallbackRollId1;
                     valid = true;
                 }
             }
@@ -3454,8 +3451,8 @@ namespace CalroVik.Models
             int paperWidth2 = this._prnStatus.PaperWidth2;
             if (paperWidth2 != 0)
             {
-                int nei2r = 0;
-                int nei2w = 0;
+                int fallbackRollId2 = 0;
+                int fallbackWidth2 = 0;
                 foreach (var rollName in this._drvSpec.RollSizeList)
                 {
                     id = this._drvSpec.ToRollSizeID(rollName);
@@ -3470,17 +3467,17 @@ namespace CalroVik.Models
                             valid2 = true;
                         }
 
-                        if (width <= paperWidth2 && nei2w <= width)
+                        if (width <= paperWidth2 && fallbackWidth2 <= width)
                         {
-                            nei2w = width;
-                            nei2r = id;
+                            fallbackWidth2 = width;
+                            fallbackRollId2 = id;
                         }
                     }
                 }
 
-                if (!valid2 && nei2r != 0)
+                if (!valid2 && fallbackRollId2 != 0)
                 {
-                    this._rollWidthId2 = nei2r;
+                    this._rollWidthId2 = fallbackRollId2;
                     valid2 = true;
                 }
             }

@@ -470,12 +470,12 @@ namespace CalroVik.Models
                 // Names found both in the file and in the stored list (current setting left out).
                 // A name that appears twice in the file is still counted once, because Intersect
                 // removes duplicates.
-                IEnumerable<string> readFromPresetNames = (from ps in eListExcludingCurrentSettings select ps.PresetName).Intersect(from rs in readFromPresetSettings select rs.PresetName);
-                Log.Current.Debug("Duplicated Preset Settings Count = " + readFromPresetNames.Count());
+                IEnumerable<string> duplicatedPresetNames = (from ps in eListExcludingCurrentSettings select ps.PresetName).Intersect(from rs in readFromPresetSettings select rs.PresetName);
+                Log.Current.Debug("Duplicated Preset Settings Count = " + duplicatedPresetNames.Count());
                 // Worked example: 48 stored presets plus a 5-preset file that shares 3 names gives
                 // 48 + 5 - 3 = 50, which is allowed, while 51 is refused. The check runs before
                 // anything is added, so a refused file leaves the list unchanged.
-                if (eListExcludingCurrentSettings.Count() + readFromPresetSettings.Count() - readFromPresetNames.Count() > PRESET_SETTINGS_MAX_LIMIT)
+                if (eListExcludingCurrentSettings.Count() + readFromPresetSettings.Count() - duplicatedPresetNames.Count() > PRESET_SETTINGS_MAX_LIMIT)
                 {// プリセット設定のMAX件数を上回る場合
                     Log.Current.Debug("Preset Settings Count Over.");
                     return false; // 失敗で返す
@@ -602,12 +602,12 @@ namespace CalroVik.Models
             if (currentSettingPreset == null)
             {
                 PresetSetting currentSetting = null;
-                Guid tmpId = AppSettings.Current.Data.SelectedPresetId;
+                Guid selectedPresetId = AppSettings.Current.Data.SelectedPresetId;
                 Guid newId = Guid.NewGuid();
                 // The current setting is copied from whichever preset was last selected. The
                 // constructor is given null if that ID is no longer in the list.
-                var tmpSetting = settings.FirstOrDefault(x => x.PresetId == tmpId);
-                currentSetting = new PresetSetting(tmpSetting);
+                var selectedSetting = settings.FirstOrDefault(x => x.PresetId == selectedPresetId);
+                currentSetting = new PresetSetting(selectedSetting);
                 currentSetting.PresetId = newId;
                 currentSetting.PresetName = Resources.IDS_Preset_CurrentSetting;
                 currentSetting.RollWidthId = PresetSetting.ROLL_WIDTH_ID_PRESET_DEFAULT_VALUE;
@@ -677,7 +677,7 @@ namespace CalroVik.Models
                     MediaType = 0,
                     SelectTarget = PrintTargetEnum.CAD_Color,
                     IsHighQuality = false,
-                    AutoCut = 6,
+                    AutoCut = PIC_ROLLAUTOCUT_NORMAL,
                     IsPrintPageLine = false,
                     IsPrintPreview = false,
                     IsPSUnit = true,
@@ -697,7 +697,7 @@ namespace CalroVik.Models
                     MediaType = 0,
                     SelectTarget = PrintTargetEnum.PrinterSettings_Color,
                     IsHighQuality = false,
-                    AutoCut = 3,
+                    AutoCut = PIC_ROLLAUTOCUT_TWO,
                     IsPrintPageLine = false,
                     IsPrintPreview = false,
                     IsPSUnit = true,
@@ -725,7 +725,7 @@ namespace CalroVik.Models
                 MediaType = 0,
                 SelectTarget = PrintTargetEnum.PrinterSettings_Color,
                 IsHighQuality = false,
-                AutoCut = 3,
+                AutoCut = PIC_ROLLAUTOCUT_TWO,
                 IsPrintPageLine = false,
                 IsPrintPreview = false,
                 IsPSUnit = true,
@@ -782,11 +782,9 @@ namespace CalroVik.Models
             PresetSettings.Insert(0, currentPresetSetting);
 
 
-            string cJson = SerializePresetSettings(PresetSettings.ToList());
-
             // The last write stores the list with the new current setting, the same content the
             // handlers already saved.
-            AppSettings.Current.Data.PresetSettingsJsonText = cJson;
+            AppSettings.Current.Data.PresetSettingsJsonText = SerializePresetSettings(PresetSettings.ToList());
         }
 
         /// <summary>
@@ -945,9 +943,9 @@ namespace CalroVik.Models
                         presetSetting.IsBorderless = false;
 
                         //ボーダレスのオンオフに応じてカット設定を変更
-                        if (presetSetting.AutoCut != 1 && presetSetting.AutoCut != 6)
+                        if (presetSetting.AutoCut != PicSetting.PIC_ROLLAUTOCUT_OFF && presetSetting.AutoCut != PicSetting.PIC_ROLLAUTOCUT_NORMAL)
                         {
-                            presetSetting.AutoCut = 6;
+                            presetSetting.AutoCut = PicSetting.PIC_ROLLAUTOCUT_NORMAL;
                         }
                     }
 

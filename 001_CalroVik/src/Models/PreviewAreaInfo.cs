@@ -161,19 +161,19 @@ namespace CalroVik.Models
         private ThumbnailLocationType GetThumbnailLocation(decimal pageWidth, decimal rollWidth)
         {
             var result = ThumbnailLocationType.Unknown;
-            int tmpRollWidth = 0;
+            int matchedWidth = 0;
 
             // Get Integral Roll
-            tmpRollWidth = MismatchChecker.RollPaperMMList.FirstOrDefault(w => w == (int)Math.Round(rollWidth, 0, MidpointRounding.AwayFromZero));
+            matchedWidth = MismatchChecker.RollPaperMMList.FirstOrDefault(w => w == (int)Math.Round(rollWidth, 0, MidpointRounding.AwayFromZero));
             // FirstOrDefault yields 0 when no listed millimetre roll matches, which sends the
             // check on to the inch table.
-            if (tmpRollWidth > 0)
+            if (matchedWidth > 0)
             {
-                if (tmpRollWidth == pageWidth)
+                if (matchedWidth == pageWidth)
                 {
                     return ThumbnailLocationType.Fit;
                 }
-                else if (tmpRollWidth < pageWidth)
+                else if (matchedWidth < pageWidth)
                 {
                     return ThumbnailLocationType.Over;
                 }

@@ -282,7 +282,6 @@ namespace CalroVik.Models
         private async Task<PrintErrorStatus> PrintPDFWithPSUnit(PageItem pageItem)
         {
             Log.Current.Debug($"PrintPDFWithPSUnit.S [{pageItem.FilePath.Value}],page=[{pageItem.Page.Value}]");
-            var pic = PicSetting.Current;
 
             var filePath = pageItem.FilePath.Value;
             // The page number is 1-based and the PdfDoc index is 0-based.
@@ -513,7 +512,7 @@ namespace CalroVik.Models
                 };
 
                 // get image size
-                if (!ImageUtil.GetImageSize(imagePath, out Size orgSize, out double dpiX, out double dpiY, out ushort n, out ushort orientation))
+                if (!ImageUtil.GetImageSize(imagePath, out Size orgSize, out double dpiX, out double dpiY, out ushort resolutionUnit, out ushort orientation))
                 {
                     var ex = new Exception();
                     ex.Data.Add(typeof(PrintErrorStatus), PrintErrorStatus.GetImage);
@@ -523,7 +522,7 @@ namespace CalroVik.Models
                 item.ImageInfo.DpiX = dpiX;
                 item.ImageInfo.DpiY = dpiY;
                 // A unit value of 3 means per-centimetre; every other value means per-inch.
-                item.ImageInfo.ResolutionUnit = (n == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
+                item.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
                 item.ImageInfo.Orientation = orientation;
                 Log.Current.Debug($"OrgSize[{orgSize}],Dpi[{dpiX},{dpiY}],");
 
@@ -563,7 +562,6 @@ namespace CalroVik.Models
         private async Task<PrintErrorStatus> PrintImageWithPSUnit(PageItem pageItem)
         {
             Log.Current.Debug($"PrintImageWithPSUnit.S [{pageItem.FilePath.Value}]");
-            var pic = PicSetting.Current;
 
             var filePath = pageItem.FilePath.Value;
 
@@ -623,7 +621,6 @@ namespace CalroVik.Models
             Log.Current.Debug($"PrintImageWithDriver.S [{pageItem.FilePath.Value}]");
             var pic = PicSetting.Current;
 
-            var fileName = pageItem.FileName.Value;
             var filePath = pageItem.FilePath.Value;
             var numCopies = pageItem.Count.Value;
 
@@ -743,15 +740,15 @@ namespace CalroVik.Models
 
                 // wait WritingCompleted or WritingCancelled
                 Log.Current.Debug($"WriteAsync.Wait.S");
-                var ret1 = await tcs.Task;
+                var writeResult = await tcs.Task;
                 Log.Current.Debug($"WriteAsync.Wait.E");
 
                 // Cancelling with no error has no status code, so it ends as GeneralError.
-                if (ret1.Cancelled)
+                if (writeResult.Cancelled)
                 {
-                    if (ret1.Error != null)
+                    if (writeResult.Error != null)
                     {
-                        Log.Current.Error(ret1.Error);
+                        Log.Current.Error(writeResult.Error);
                         Log.Current.Debug($"Error: XpsDocumentWriter.WriteAsync");
                         var ex = new Exception();
                         ex.Data.Add(typeof(PrintErrorStatus), PrintErrorStatus.WinPrint);

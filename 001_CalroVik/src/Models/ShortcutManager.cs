@@ -147,14 +147,14 @@ namespace CalroVik.Models
             this.ShortcutIcons = new ObservableCollection<ShortcutIcon>();
 
             // アイコンファイルをフルパスで取得.
-            string startupDir = Path.Combine(Application.StartupPath, SHORTCUT_ICONS_FOLDER_NAME);
+            string iconsDir = Path.Combine(Application.StartupPath, SHORTCUT_ICONS_FOLDER_NAME);
             // A slot is added for every name, found or not, so the indexes stay aligned with
             // iconFileNameList; for example, index 3 is always "shortcut_1_1.ico".
             foreach (string filename in this.iconFileNameList)
             {
-                if (File.Exists(Path.Combine(startupDir, filename)))
+                if (File.Exists(Path.Combine(iconsDir, filename)))
                 {
-                    this.ShortcutIcons.Add(new ShortcutIcon(Path.Combine(startupDir, filename)));
+                    this.ShortcutIcons.Add(new ShortcutIcon(Path.Combine(iconsDir, filename)));
                 }
                 else
                 {

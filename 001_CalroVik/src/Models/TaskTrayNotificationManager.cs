@@ -425,8 +425,7 @@ namespace CalroVik.Models
                             var tempPageItems = PageItemManager.GeneratePageItems(fileInfo.FileName);
                             if (tempPageItems != null)
                             {
-                                var item = tempPageItems.FirstOrDefault();
-                                pageItem = item;
+                                pageItem = tempPageItems.FirstOrDefault();
                                 if (pageItem != null)
                                 {
                                     // The thumbnail is regenerated into appTemp's folder, because
