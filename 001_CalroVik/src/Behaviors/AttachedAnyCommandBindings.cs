@@ -54,11 +54,11 @@ namespace CalroVik.Behaviors
             var collection = e.NewValue as Dictionary<RoutedCommand, ICommand>;
             if (collection == null) return;
 
-            foreach (var items in collection)
+            foreach (var entry in collection)
             {
-                RoutedCommand routedCommand = items.Key as RoutedCommand;
+                RoutedCommand routedCommand = entry.Key;
                 if (routedCommand == null) continue;
-                ICommand command = items.Value as ICommand;
+                ICommand command = entry.Value;
                 if (command == null) continue;
 
                 RegisterCommandBinding(element, routedCommand, command);

@@ -36,7 +36,7 @@ namespace CalroVik.Behaviors
             var item = this.AssociatedObject;
             if (item != null)
             {
-                item.SelectionChanged += DataGrid_SelectionChanged;
+                item.SelectionChanged += ListBox_SelectionChanged;
             }
         }
 
@@ -48,7 +48,7 @@ namespace CalroVik.Behaviors
             var item = this.AssociatedObject;
             if (item != null)
             {
-                item.SelectionChanged -= DataGrid_SelectionChanged;
+                item.SelectionChanged -= ListBox_SelectionChanged;
             }
 
             base.OnDetaching();
@@ -59,7 +59,7 @@ namespace CalroVik.Behaviors
         /// </summary>
         /// <param name="sender">イベント発生元</param>
         /// <param name="e">イベントデータ</param>
-        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // SelectedItems must be a non-null, modifiable list. Additions run before removals, so
             // an item in both sets ends up removed.

@@ -16,8 +16,8 @@ namespace CalroVik.Controls
 		/// <summary>
 		/// Scale 1 makes this 0.0, which prints as "0.0".
 		/// </summary>
-		private decimal lastValidValue = new decimal(0, 0, 0, false, 1);
-		private static decimal INITIALVALUE = new decimal(0, 0, 0, false, 1); // Initial Value
+		private decimal lastValidValue = 0.0m;
+		private static decimal INITIALVALUE = 0.0m; // Initial Value
 
 		#region DependencyProperty Registration
 
@@ -27,19 +27,19 @@ namespace CalroVik.Controls
 
 		public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
 			"MinValue", typeof(decimal), typeof(DecimalTextBox),
-			new UIPropertyMetadata(new decimal(0, 0, 0, false, 1)));
+			new UIPropertyMetadata(0.0m));
 
 		public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
 			"MaxValue", typeof(decimal), typeof(DecimalTextBox),
-			new UIPropertyMetadata(new decimal(0, 0, 0, false, 1)));
+			new UIPropertyMetadata(0.0m));
 
 		public static readonly DependencyProperty EmptyValueProperty = DependencyProperty.Register(
 		  "EmptyValue", typeof(decimal), typeof(DecimalTextBox),
-		  new UIPropertyMetadata(new decimal(0, 0, 0, false, 1), OnValueChanged));
+		  new UIPropertyMetadata(0.0m, OnValueChanged));
 
 		public static readonly DependencyProperty DefaultValueProperty = DependencyProperty.Register(
 		  "DefaultValue", typeof(decimal), typeof(DecimalTextBox),
-		  new UIPropertyMetadata(new decimal(0, 0, 0, false, 1)));
+		  new UIPropertyMetadata(0.0m));
 
 		public static readonly DependencyProperty PrecisionProperty = DependencyProperty.Register(
 			"Precision", typeof(int), typeof(DecimalTextBox),

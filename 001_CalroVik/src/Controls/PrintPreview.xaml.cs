@@ -916,8 +916,7 @@ namespace CalroVik.Controls
                 // Monochrome decodes the full-size image. The Black target decodes the thumbnail
                 // and converts it to Gray8.
                 bool IsMonochrome = PrintColor == PrintTargetColorEnum.Monochrome;
-                BitmapImage bitmapImage = null;
-                bitmapImage = GetThumbnailBitmapImage(IsMonochrome, pageItem, rotationType, decodeLength);
+                BitmapImage bitmapImage = GetThumbnailBitmapImage(IsMonochrome, pageItem, rotationType, decodeLength);
 
                 bool IsGrayscale = PrintColor == PrintTargetColorEnum.Black;
                 FormatConvertedBitmap grayscaleBitmap = null;
@@ -1489,7 +1488,6 @@ namespace CalroVik.Controls
 
             if (isAnimate)
             {
-                storyboard = null;
                 storyboard = new Storyboard();
 
                 //左側の矢印は左端を始点にして右に矢印が伸びるアニメーションにする
@@ -1529,7 +1527,7 @@ namespace CalroVik.Controls
                 double topPos = (double)thumbnailHeight / 2 - (double)FIT_ICON_SIZE / 2 + (ThumbnailAreaHeight - thumbnailHeight);
                 if(ThumbnailAreaHeight < thumbnailHeight)
                 {
-                    topPos = (double)ThumbnailAreaHeight / 2 - (double)FIT_ICON_SIZE / 2;
+                    topPos = ThumbnailAreaHeight / 2 - (double)FIT_ICON_SIZE / 2;
                 }
 
                 Canvas.SetLeft(leftArrow, leftPos);
@@ -1553,7 +1551,7 @@ namespace CalroVik.Controls
                 double topPos = (double)thumbnailHeight / 2 - (double)FIT_ICON_SIZE / 2 + (ThumbnailAreaHeight - thumbnailHeight);
                 if(ThumbnailAreaHeight < thumbnailHeight)
                 {
-                    topPos = (double)ThumbnailAreaHeight / 2 - (double)FIT_ICON_SIZE / 2;
+                    topPos = ThumbnailAreaHeight / 2 - (double)FIT_ICON_SIZE / 2;
                 }
 
                 Canvas.SetLeft(leftArrow, leftPos);
@@ -1603,7 +1601,7 @@ namespace CalroVik.Controls
                                     isTryTake = previewStack.TryTake(out pageItem, 0, cancellationToken.Token);
                                     if (isTryTake)
                                     {
-                                        while (previewStack.TryTake(out PageItem tempPageItem, 0)) ;
+                                        while (previewStack.TryTake(out _, 0)) ;
                                         break;
                                     }
                                 }

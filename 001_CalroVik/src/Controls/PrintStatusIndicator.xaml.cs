@@ -117,8 +117,8 @@ namespace CalroVik.Controls
         {
             InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(this.PrintCountControl_Loaded);
-            this.LostKeyboardFocus += new KeyboardFocusChangedEventHandler(this.PrintCountControl_LostKeyboardFocus);
+            this.Loaded += new RoutedEventHandler(this.PrintStatusIndicator_Loaded);
+            this.LostKeyboardFocus += new KeyboardFocusChangedEventHandler(this.PrintStatusIndicator_LostKeyboardFocus);
             this.countIcon.Click += new RoutedEventHandler(this.CountIcon_Click);
             this.countZeroIcon.Click += new RoutedEventHandler(this.CountIcon_Click);
         }
@@ -128,7 +128,7 @@ namespace CalroVik.Controls
         /// defaults of 0 and SelectCount, so the zero-count icon is set here on load. The progress
         /// icon is left as declared.
         /// </summary>
-        private void PrintCountControl_Loaded(object sender, RoutedEventArgs e)
+        private void PrintStatusIndicator_Loaded(object sender, RoutedEventArgs e)
         {
             if (Count <= 0)
             {
@@ -141,7 +141,7 @@ namespace CalroVik.Controls
         /// LostKeyboardFocus bubbles up from child elements, so focus moving between elements
         /// inside this control must not close the drop-down.
         /// </summary>
-        private void PrintCountControl_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        private void PrintStatusIndicator_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // Close the DropDown if the vaule of IsKeyboardFocusWithin property is false.
             if (!this.IsKeyboardFocusWithin)

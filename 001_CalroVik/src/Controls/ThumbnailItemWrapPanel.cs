@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System;
 using CalroVik.Behaviors;
 using CalroVik.Utils;
-using System.Security.RightsManagement;
-using System.Security.AccessControl;
 
 namespace CalroVik.Controls
 {
@@ -101,11 +99,10 @@ namespace CalroVik.Controls
         /// </summary>
         public double GetGroupPositionFromItemCount(int itemCount)
         {
-            decimal pickerHeight = (decimal)LastItemSize.Height;
+            decimal itemHeight = (decimal)LastItemSize.Height;
             decimal itemWidth = (decimal)LastItemSize.Width;
             decimal divied = Math.Floor((decimal)LastViewPortRect.Width / itemWidth);
-            var result = (double)(divied <= itemCount ? Math.Ceiling((decimal)itemCount / divied) * pickerHeight : pickerHeight);
-            return result;
+            return (double)(divied <= itemCount ? Math.Ceiling((decimal)itemCount / divied) * itemHeight : itemHeight);
         }
     }
 }

@@ -51,20 +51,20 @@ namespace CalroVik.TriggerActions
             var targetExpander = expanders.FirstOrDefault(expd => context.TargetGroupName.Equals(((CollectionViewGroup)expd.DataContext).Name));
             if (targetExpander == null) return;
 
-            var allCollection = true;
+            var allCompleted = true;
             foreach (var item in (((CollectionViewGroup)targetExpander.DataContext).Items))
             {
                 // Items with a count of zero or less are skipped, so they do not stop the group
                 // from collapsing.
                 if (((PageItem)item).CurrentPrintStatus.Value != PrintStatus.Completed && ((PageItem)item).Count.Value > 0)
                 {
-                    allCollection = false;
+                    allCompleted = false;
                     break;
                 }
             }
 
             // 対象グループの印刷アイテムがすべて完了している場合は折りたたむ
-            if (allCollection)
+            if (allCompleted)
             {
                 targetExpander.IsExpanded = false;
             }

@@ -19,15 +19,15 @@ namespace CalroVik.TriggerActions
         {
             var e = parameter as InteractionRequestedEventArgs;
             var ctx = e.Context as SelectFileNotification;
-            var associatedObject = AssociatedObject as Window;
-            if (associatedObject == null)
+            var window = AssociatedObject as Window;
+            if (window == null)
             {
-                associatedObject = Window.GetWindow(AssociatedObject);
+                window = Window.GetWindow(AssociatedObject);
             }
 
             // Without a host window or a SelectFileNotification context the request is dropped and
             // the callback is never called, so the requester gets no answer.
-            if (associatedObject == null || ctx == null)
+            if (window == null || ctx == null)
             {
                 return;
             }

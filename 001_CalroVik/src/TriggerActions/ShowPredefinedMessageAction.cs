@@ -125,16 +125,16 @@ namespace CalroVik.TriggerActions
                     break;
                 case MessageIds.A02:
                     arg.IconType = IconTypes.Alert;
-                    var fileCountLimit = 0;
+                    var listedCount = 0;
                     var fileListText = "\n";
                     // A02 accepts null parameters and treats them as zero files. The count shown
                     // is the full array length, even when the list below is cut short.
-                    var files = ctx.MessageParameters != null ? ctx.MessageParameters.Length : 0;
+                    var fileCount = ctx.MessageParameters != null ? ctx.MessageParameters.Length : 0;
                     foreach (var fileName in ctx.MessageParameters ?? new string[0])
                     {
                         // At most 10 names are listed, then one "..." line is added. For example,
                         // 12 files give 10 names plus "...", while exactly 10 files give no "...".
-                        if (fileCountLimit < 10)
+                        if (listedCount < 10)
                         {
                             fileListText += $"\n- {fileName}";
                         }
@@ -144,10 +144,10 @@ namespace CalroVik.TriggerActions
                             break;
                         }
 
-                        fileCountLimit += 1;
+                        listedCount += 1;
                     }
 
-                    arg.Message = string.Format(Resources.IDS_MSG_A02, files.ToString()) + fileListText;
+                    arg.Message = string.Format(Resources.IDS_MSG_A02, fileCount.ToString()) + fileListText;
                     arg.ButtonType = ButtonType.OK;
                     break;
                 case MessageIds.A03:

@@ -55,11 +55,10 @@ namespace CalroVik.Utils
             }
 
             // 幅と高さの縮小率を計算
-            var fitAreaSize = areaSize;
             // Capped at 1.0 so the result only shrinks and never enlarges. A zero image side gives
             // an infinite ratio here, which the cap turns into 1.0.
-            var widthScale = Math.Min(1.0, fitAreaSize.Width / imageWidth);
-            var heightScale = Math.Min(1.0, fitAreaSize.Height / imageHeight);
+            var widthScale = Math.Min(1.0, areaSize.Width / imageWidth);
+            var heightScale = Math.Min(1.0, areaSize.Height / imageHeight);
 
             // 画像のスケールを計算
             double scale = 1.0;
@@ -313,7 +312,7 @@ namespace CalroVik.Utils
         /// </summary>
         internal static BitmapImage GetBitmapImage(string filePath, ushort orientation, int decodePixelWidth)
         {
-            var bmiSrc = (BitmapImage)null;
+            BitmapImage bmiSrc = null;
 
             try
             {

@@ -11,10 +11,10 @@ namespace CalroVik.Utils
     {
         public static T FindVisualParent<T>(this DependencyObject d) where T : DependencyObject
         {
-            T name = default(T);
+            T result = default(T);
             if (d == null)
             {
-                return name;
+                return result;
             }
             try
             {
@@ -23,18 +23,18 @@ namespace CalroVik.Utils
                 var parent = VisualTreeHelper.GetParent(d);
                 if (parent != null && parent is T)
                 {
-                    name = parent as T;
+                    result = parent as T;
                 }
                 else
                 {
                     T tParend = FindVisualParent<T>(parent);
                     if (tParend != null)
                     {
-                        name = tParend;
+                        result = tParend;
                     }
                     else
                     {
-                        name = default(T);
+                        result = default(T);
                     }
 
                 }
@@ -46,11 +46,11 @@ namespace CalroVik.Utils
                     var element = (FrameworkElement)d;
                     if (element.Parent is T)
                     {
-                        name = element.Parent as T;
+                        result = element.Parent as T;
                     }
                     else
                     {
-                        name = FindVisualParent<T>(element.Parent);
+                        result = FindVisualParent<T>(element.Parent);
                     }
                 }
                 else if (d is FrameworkContentElement)
@@ -58,19 +58,19 @@ namespace CalroVik.Utils
                     var element = (FrameworkContentElement)d;
                     if (element.Parent is T)
                     {
-                        name = element.Parent as T;
+                        result = element.Parent as T;
                     }
                     else
                     {
-                        name = FindVisualParent<T>(element.Parent);
+                        result = FindVisualParent<T>(element.Parent);
                     }
                 }
                 else
                 {
-                    name = default(T);
+                    result = default(T);
                 }
             }
-            return name;
+            return result;
         }
 
         /// <summary>
@@ -118,9 +118,9 @@ namespace CalroVik.Utils
             }
             try
             {
-                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount((DependencyObject)d) - 1; i++)
+                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(d) - 1; i++)
                 {
-                    var child = VisualTreeHelper.GetChild((DependencyObject)d, i);
+                    var child = VisualTreeHelper.GetChild(d, i);
                     if (child != null && child is T)
                     {
                         return child as T;
@@ -150,9 +150,9 @@ namespace CalroVik.Utils
             }
             try
             {
-                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount((DependencyObject)d) - 1; i++)
+                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(d) - 1; i++)
                 {
-                    var child = VisualTreeHelper.GetChild((DependencyObject)d, i);
+                    var child = VisualTreeHelper.GetChild(d, i);
                     if (child != null && child is T)
                     {
                         if (child is FrameworkElement)
@@ -203,9 +203,9 @@ namespace CalroVik.Utils
             List<T> name_list = null;
             try
             {
-                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount((DependencyObject)d) - 1; i++)
+                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(d) - 1; i++)
                 {
-                    var child = VisualTreeHelper.GetChild((DependencyObject)d, i);
+                    var child = VisualTreeHelper.GetChild(d, i);
                     if (child != null && child is T)
                     {
                         if (child is FrameworkElement)
@@ -266,9 +266,9 @@ namespace CalroVik.Utils
             List<T> name_list = null;
             try
             {
-                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount((DependencyObject)d) - 1; i++)
+                for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(d) - 1; i++)
                 {
-                    var child = VisualTreeHelper.GetChild((DependencyObject)d, i);
+                    var child = VisualTreeHelper.GetChild(d, i);
                     if (child != null && child is T)
                     {
                         if (child is FrameworkElement)

@@ -72,11 +72,11 @@ namespace CalroVik.Utils
 
                 // Sent as UTF-16, and GetCopyData decodes it with Encoding.Unicode to match. No
                 // terminating null is added. A null string throws here and is only logged.
-                byte[] bytes = ASCIIEncoding.Unicode.GetBytes(data);
+                byte[] bytes = Encoding.Unicode.GetBytes(data);
                 int size = bytes.Length;
                 stringPointer = Marshal.AllocHGlobal(size);
                 Marshal.Copy(bytes, 0, stringPointer, size);
-                int dataSize = ASCIIEncoding.Unicode.GetByteCount(data);
+                int dataSize = Encoding.Unicode.GetByteCount(data);
                 COPYDATASTRUCT structData = new COPYDATASTRUCT { dwData = dataType, cbData = dataSize, lpData = stringPointer };
 
                 #endregion

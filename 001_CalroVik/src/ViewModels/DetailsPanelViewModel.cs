@@ -102,7 +102,7 @@ namespace CalroVik.ViewModels
                     MismatchState.Subscribe(v =>
                     {
                         SettingMismatchWarning.Value = v.GetString();
-                        IsMismatchWarningVisible.Value = ((PageItemManager.Instance.SelectedPageItems.Count == 1) && (v != MismatchPendingStatus.NoMismatch)) ? true : false;
+                        IsMismatchWarningVisible.Value = (PageItemManager.Instance.SelectedPageItems.Count == 1) && (v != MismatchPendingStatus.NoMismatch);
                     });
 
                     PrintErrorState?.Dispose();
@@ -137,7 +137,7 @@ namespace CalroVik.ViewModels
                         {
                             PrintErrorDetail.Value = string.Format(Resources.IDS_MSG_E07, (int)v);
                         }
-                        IsPrintErrorDetailVisible.Value = ((PageItemManager.Instance.SelectedPageItems.Count == 1) && (v != PrintErrorStatus.NoError)) ? true : false;
+                        IsPrintErrorDetailVisible.Value = (PageItemManager.Instance.SelectedPageItems.Count == 1) && (v != PrintErrorStatus.NoError);
                     });
                 }
                 else

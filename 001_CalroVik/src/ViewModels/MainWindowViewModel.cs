@@ -242,9 +242,7 @@ namespace CalroVik.ViewModels
                 AppStatus.Current.ObserveProperty(x => x.IsDuringAcquirePrinterInfo, isPushCurrentValueAtFirst: true).Select(x => !x),
                 (isNotPresetEditingMode, isNotPrintingMode, isNotPresetChangingMode, isNotDuringAcquirePrinterInfoMode) =>
                 {
-                    var ret = isNotPresetEditingMode && isNotPrintingMode && isNotPresetChangingMode && isNotDuringAcquirePrinterInfoMode;
-
-                    return ret;
+                    return isNotPresetEditingMode && isNotPrintingMode && isNotPresetChangingMode && isNotDuringAcquirePrinterInfoMode;
                 })
                 .ToReactiveProperty(mode: ReactivePropertyMode.Default);
 
@@ -253,9 +251,7 @@ namespace CalroVik.ViewModels
                 AppStatus.Current.ObserveProperty(x => x.IsPrinting, isPushCurrentValueAtFirst: true).Select(x => !x),
                 (isNotPresetEditingMode, isNotPrintingMode) =>
                 {
-                    var ret = isNotPresetEditingMode && isNotPrintingMode;
-
-                    return ret;
+                    return isNotPresetEditingMode && isNotPrintingMode;
                 })
                 .ToReactiveProperty(mode: ReactivePropertyMode.Default);
 
@@ -292,13 +288,12 @@ namespace CalroVik.ViewModels
                     IsMultiSelect = true,
                 }, (n) =>
                 {
-                    var result = n.SelectedFiles;
-                    AddPages(result.ToList());
+                    AddPages(n.SelectedFiles.ToList());
                 });
             });
 
-            RemoveFileCommand = Observable.Select(AppStatus.Current.ObserveProperty(x => x.PrintOperationState, isPushCurrentValueAtFirst: true)
-                    , x => x == PrintOperationMode.StartPrint)
+            RemoveFileCommand = AppStatus.Current.ObserveProperty(x => x.PrintOperationState, isPushCurrentValueAtFirst: true)
+                .Select(x => x == PrintOperationMode.StartPrint)
                 .ToReactiveCommand(true)
                 .AddTo(Disposable);
             RemoveFileCommand.Subscribe((g) =>
@@ -350,8 +345,8 @@ namespace CalroVik.ViewModels
 
             // The command is enabled only while at least one page is selected. It starts out
             // disabled until the selection changes.
-            RemoveFilesCommand = Observable
-                .Select(PageItemManager.Instance.SelectedPageItems.CollectionChangedAsObservable(), b => PageItemManager.Instance.SelectedPageItems.Count > 0)
+            RemoveFilesCommand = PageItemManager.Instance.SelectedPageItems.CollectionChangedAsObservable()
+                .Select(b => PageItemManager.Instance.SelectedPageItems.Count > 0)
                 .ToReactiveCommand(false)
                 .AddTo(Disposable);
             RemoveFilesCommand.Subscribe((g) =>
@@ -504,7 +499,6 @@ namespace CalroVik.ViewModels
             });
 
             CancelPrintCommand = AppStatus.Current.ObserveProperty(x => x.IsPrintCancelable, isPushCurrentValueAtFirst: true)
-                .Select(x => x)
                 .ToReactiveCommand(true)
                 .AddTo(Disposable);
             CancelPrintCommand.Subscribe((b) =>
@@ -525,14 +519,14 @@ namespace CalroVik.ViewModels
             });
 
             DetailsOpenCommand = new ReactiveCommand().AddTo(Disposable);
-            DetailsOpenCommand.Subscribe((obj) =>
+            DetailsOpenCommand.Subscribe((item) =>
             {
                 Log.Current.Debug("DetailsOpenCommand.Subscribe");
                 IsDetailsOpen.Value = true;
                 ListBoxScrollRequest.Raise(new ListBoxScrollNotification()
                 {
                     ScrollTo = ListBoxScrollNotification.Scroll.ToItem,
-                    Item = obj
+                    Item = item
                 });
             });
 

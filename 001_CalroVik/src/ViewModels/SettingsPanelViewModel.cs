@@ -360,8 +360,7 @@ namespace CalroVik.ViewModels
             AppStatus.Current.IsDuringUpdatePrintSetting = true;
 
             IsUpdating.Value = true;
-            string tmpChangedPropertyName = changedPropertyName;
-            Log.Current.Debug($"OnEditPrintSetting Start! property name = {tmpChangedPropertyName}");
+            Log.Current.Debug($"OnEditPrintSetting Start! property name = {changedPropertyName}");
 
             // 現在の印刷設定が選択されていない場合は、「現在の印刷設定」プリセットを再選択
             if (!PresetSettingManager.Instance.IsCurrentSettingSelected)
@@ -372,7 +371,7 @@ namespace CalroVik.ViewModels
             // The order matters. PicSetting takes the edited value first, then the panel is
             // refreshed from PicSetting to pick up derived values such as min/max sizes and the
             // print target, and only then is the preset saved from the refreshed panel values.
-            this.UpdatePicSetting(tmpChangedPropertyName);
+            this.UpdatePicSetting(changedPropertyName);
             this.UpdateSettingPanel();
             this.SaveCurrentSetting();
 
@@ -383,7 +382,7 @@ namespace CalroVik.ViewModels
             // Roll width and copies count do not change PicSetting. They publish their own
             // narrower events and return early, so CurrentPresetUpdated is never published for
             // them.
-            if (tmpChangedPropertyName == EditPropertyName.ROLL_PAPER_WIDTH)
+            if (changedPropertyName == EditPropertyName.ROLL_PAPER_WIDTH)
             {
                 AppStatus.Current.CurrentRollPaperWidth = PicSetting.Current.GetRollWidth(RollPaperSizeValue.Value);
                 // CurrentRollPaperWidth is set before these events are published, so their
@@ -395,7 +394,7 @@ namespace CalroVik.ViewModels
                 IsUpdating.Value = false;
                 return;
             }
-            else if (tmpChangedPropertyName == EditPropertyName.COPIES_COUNT)
+            else if (changedPropertyName == EditPropertyName.COPIES_COUNT)
             {
                 EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<PrintCountChangedEventArgs>>().Publish(new PrintCountChangedEventArgs(){ PrintCount = this.CopiesCount.Value });
                 IsUpdating.Value = false;
@@ -404,7 +403,7 @@ namespace CalroVik.ViewModels
 
             // Only a printer or paper source change asks listeners to fetch the printer
             // information again. All other edits reuse what is already cached.
-            var reqiureUpdatePrinterInfo = tmpChangedPropertyName == EditPropertyName.PRINTER_NAME || tmpChangedPropertyName == EditPropertyName.PAPER_SOURCE;
+            var reqiureUpdatePrinterInfo = changedPropertyName == EditPropertyName.PRINTER_NAME || changedPropertyName == EditPropertyName.PAPER_SOURCE;
             EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<CurrentPresetUpdatedEventArgs>>().Publish(new CurrentPresetUpdatedEventArgs(){ReqiureUpdatePrinterInfo = reqiureUpdatePrinterInfo});
 
             // Layout-related edits request an animated redraw. The list is rebuilt on each call
@@ -415,7 +414,7 @@ namespace CalroVik.ViewModels
                 .Contains(changedPropertyName);
             EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<UpdatedPrintSettingEventArgs>>().Publish(new UpdatedPrintSettingEventArgs(){ IsAnimate = isLayoutRelated });
 
-            Log.Current.Debug($"OnEditPrintSetting End!   property name = {tmpChangedPropertyName}");
+            Log.Current.Debug($"OnEditPrintSetting End!   property name = {changedPropertyName}");
         }
 
         /// <summary>
@@ -826,8 +825,8 @@ namespace CalroVik.ViewModels
                 PaperSource = ActivePaperSource.Value,
                 Layout = ActiveLayout.Value,
                 LayoutOutputSize = ActiveDefinedSize.Value,
-                LayoutWidth = ((UnitType)AppSettings.Current.Data.Unit ==  UnitType.Millimeter ? LayoutWidth.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutWidthInch.Value)),
-                LayoutLength = ((UnitType)AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutHeight.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutHeightInch.Value)),
+                LayoutWidth = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutWidth.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutWidthInch.Value)),
+                LayoutLength = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutHeight.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutHeightInch.Value)),
                 IsAutoRotation = IsAutoRotate.Value,
                 IsBorderless = IsBorderless.Value,
                 IsPSUnit = IsPSUnit.Value,

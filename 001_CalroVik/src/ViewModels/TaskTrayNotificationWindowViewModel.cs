@@ -58,7 +58,7 @@ namespace CalroVik.ViewModels
         {
             base.Loaded();
 
-            var hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow as Window).Handle);
+            var hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(Application.Current.MainWindow).Handle);
             hwndSource.AddHook(WndProc);
 
             await Task.Delay(1);
@@ -77,14 +77,14 @@ namespace CalroVik.ViewModels
                 try
                 {
                     IntPtr type;
-                    string str;
-                    if (WindowMessageUtil.GetCopyData(lParam, out type, out str))
+                    string commandLine;
+                    if (WindowMessageUtil.GetCopyData(lParam, out type, out commandLine))
                     {
-                        // Only payload type 1 is parsed as a command line; any other type, or a
+                        // Only a CommandArgs payload is parsed as a command line; any other type, or a
                         // failed read, queues an empty argument list.
-                        if ((int)type == 1)
+                        if ((int)type == (int)App.CopyDataType.CommandArgs)
                         {
-                            args = StartupParam.CommandLineToArgs(str);
+                            args = StartupParam.CommandLineToArgs(commandLine);
                         }
 
                     }

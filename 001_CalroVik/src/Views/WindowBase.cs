@@ -25,24 +25,24 @@ namespace CalroVik.Views {
 			if (viewModelBase != null) {
 				//Loaded,Closedイベントハンドラの設定
 				var loaded = new CallMethodAction() { MethodName = "Loaded", TargetObject = viewModelBase };
-				var trigger = new System.Windows.Interactivity.EventTrigger() { EventName = "Loaded" };
-				trigger.Actions.Add(loaded);
-				trigger.Attach(this);
+				var loadedTrigger = new System.Windows.Interactivity.EventTrigger() { EventName = "Loaded" };
+				loadedTrigger.Actions.Add(loaded);
+				loadedTrigger.Attach(this);
 
-				var trigger2 = new System.Windows.Interactivity.EventTrigger() { EventName = "Closed" };
+				var closedTrigger = new System.Windows.Interactivity.EventTrigger() { EventName = "Closed" };
 				var closed = new CallMethodAction() { MethodName = "Closed", TargetObject = viewModelBase };
-				trigger2.Actions.Add(closed);
+				closedTrigger.Actions.Add(closed);
 				// Actions run in the order added, so the view model's Closed runs before its
 				// DataContext is disposed.
-				trigger2.Actions.Add(new DataContextDisposeAction());
-				trigger2.Attach(this);
+				closedTrigger.Actions.Add(new DataContextDisposeAction());
+				closedTrigger.Attach(this);
 
 				//CloseWindowRequestイベントハンドラの設定
-				var trigger3 = new Prism.Interactivity.InteractionRequest.InteractionRequestTrigger();
+				var closeWindowRequestTrigger = new Prism.Interactivity.InteractionRequest.InteractionRequestTrigger();
 				// Lets the view model close this window by raising CloseWindowRequest.
-				trigger3.SourceObject = viewModelBase.CloseWindowRequest;
-				trigger3.Actions.Add(new CloseWindowAction());
-				trigger3.Attach(this);
+				closeWindowRequestTrigger.SourceObject = viewModelBase.CloseWindowRequest;
+				closeWindowRequestTrigger.Actions.Add(new CloseWindowAction());
+				closeWindowRequestTrigger.Attach(this);
 			}
 			base.OnInitialized(e);
 		}
@@ -74,8 +74,7 @@ namespace CalroVik.Views {
 
 			//ウィンドウの表示場所を保存する
 			if (!e.Cancel && this is MainWindow) {
-				string placement = WindowPlacement.GetData(this);
-				AppSettings.Current.Data.MainWindowPlacement = placement;
+				AppSettings.Current.Data.MainWindowPlacement = WindowPlacement.GetData(this);
 			}
 
 			base.OnClosing(e);
