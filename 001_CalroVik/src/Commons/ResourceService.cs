@@ -97,18 +97,18 @@ namespace CalroVik.Commons
         /// </summary>
         public string GetInternalLanguageId()
         {
-            string lanaguageId = null;
+            string languageId = null;
             if(Resources.Culture.TwoLetterISOLanguageName.Equals("zh"))
             {
                 if(Resources.Culture.EnglishName.ToLower().Contains("traditional"))
-                    lanaguageId = "zh-Hant";
+                    languageId = "zh-Hant";
                 else
-                    lanaguageId = "zh-Hans";
+                    languageId = "zh-Hans";
             }
             else
-                lanaguageId = Resources.Culture.TwoLetterISOLanguageName;
+                languageId = Resources.Culture.TwoLetterISOLanguageName;
 
-            return lanaguageId;
+            return languageId;
         }
 
         public static List<SupportLanguage> GetSupportLanguages()

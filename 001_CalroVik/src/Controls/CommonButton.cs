@@ -65,7 +65,7 @@ namespace CalroVik.Controls
 			{
 				SetFocusVisualStyle();
 			}
-			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBush());
+			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBrush());
 		}
 		private FrameworkElementFactory focusVisual;
 
@@ -77,7 +77,7 @@ namespace CalroVik.Controls
 			focusVisual = new FrameworkElementFactory(typeof(Rectangle));
 			focusVisual.SetValue(Rectangle.MarginProperty, new Thickness(2.0d));
 			focusVisual.SetValue(Rectangle.StrokeThicknessProperty, 1.0d);
-			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBush());
+			focusVisual.SetValue(Rectangle.StrokeProperty, GetFocusBrush());
 			focusVisual.SetValue(Rectangle.StrokeDashArrayProperty, new DoubleCollection(new double[] { 2.0d, 1.0d }));
 			var radius = Math.Max(CornerRadius.TopLeft - 2.0d, 0.0d);
 			focusVisual.SetValue(Rectangle.RadiusXProperty, radius);
@@ -92,7 +92,7 @@ namespace CalroVik.Controls
 			this.SetValue(FocusVisualStyleProperty, style);
 		}
 
-		private SolidColorBrush GetFocusBush()
+		private SolidColorBrush GetFocusBrush()
 		{
 			var _bg = this.Background as SolidColorBrush;
 			if (_bg != null)

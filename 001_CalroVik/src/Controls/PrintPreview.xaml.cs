@@ -347,7 +347,7 @@ namespace CalroVik.Controls
             // A capacity of 100 bounds the number of selections waiting to be drawn.
             previewStack = new BlockingCollection<PageItem>(new ConcurrentStack<PageItem>(), 100);
 
-            previewTask = PreaviewTask();
+            previewTask = PreviewTask();
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace CalroVik.Controls
                             var imageSizeInch = pageItem.ImageInfo.ImageSize;
                             // For JPEG and TIFF, the inch size is multiplied by 10 and then
                             // converted.
-                            previewAreaInfo = new PreviewAreaInfo(LengthConvertUtil.GetMiilimeterValueFromInch((decimal)imageSizeInch.Width * 10), LengthConvertUtil.GetMiilimeterValueFromInch((decimal)imageSizeInch.Height * 10));
+                            previewAreaInfo = new PreviewAreaInfo(LengthConvertUtil.GetMillimeterValueFromInch((decimal)imageSizeInch.Width * 10), LengthConvertUtil.GetMillimeterValueFromInch((decimal)imageSizeInch.Height * 10));
                         }
 
                         // When no branch above matched, previewAreaInfo is still null when it is
@@ -1051,7 +1051,7 @@ namespace CalroVik.Controls
             }
 
             bitmap.BeginInit();
-            using (FileStream steram = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 // Only the width is given, so the decoder keeps the aspect ratio.
                 bitmap.DecodePixelWidth = bitmapWidth;
@@ -1059,7 +1059,7 @@ namespace CalroVik.Controls
                 // depend on a stream that is closed at the end of the using block. Freeze then
                 // lets it be used from other threads.
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                bitmap.StreamSource = steram;
+                bitmap.StreamSource = stream;
                 bitmap.EndInit();
                 bitmap.Freeze();
             }
@@ -1577,7 +1577,7 @@ namespace CalroVik.Controls
         /// and assigns it on the UI thread. It waits 100 ms between empty checks. Cancellation or
         /// any error ends the loop.
         /// </summary>
-        private Task PreaviewTask()
+        private Task PreviewTask()
         {
             return Task.Run(async () =>
             {

@@ -101,8 +101,8 @@ namespace CalroVik.Controls
         {
             decimal itemHeight = (decimal)LastItemSize.Height;
             decimal itemWidth = (decimal)LastItemSize.Width;
-            decimal divied = Math.Floor((decimal)LastViewPortRect.Width / itemWidth);
-            return (double)(divied <= itemCount ? Math.Ceiling((decimal)itemCount / divied) * itemHeight : itemHeight);
+            decimal itemsPerRow = Math.Floor((decimal)LastViewPortRect.Width / itemWidth);
+            return (double)(itemsPerRow <= itemCount ? Math.Ceiling((decimal)itemCount / itemsPerRow) * itemHeight : itemHeight);
         }
     }
 }

@@ -347,7 +347,7 @@ namespace CalroVik.Models
             #endregion
 
             #region Roll1 Winder.
-            if (preset.PaperSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER && printerInfo.IsValid && AppStatus.Current.IsPrinterWinder)
+            if (preset.PaperSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER && printerInfo.IsValid && AppStatus.Current.IsPrinterWinder)
             {
                 pageItem.CurrentPrintStatus.Value = PrintStatus.Pending; // 印刷待機状態にする
                 pageItem.MismatchState.Value = MismatchPendingStatus.W06_PrinterWinderMismatch;
@@ -451,8 +451,8 @@ namespace CalroVik.Models
                     {
                         var size = pageItem.ImageInfo.ImageSize;
                         // The image size is taken as inches and converted to mm here.
-                        pageWidth = LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width);
-                        pageHeight = LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height);
+                        pageWidth = LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Width);
+                        pageHeight = LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Height);
                     }
                 }
             }
@@ -488,10 +488,10 @@ namespace CalroVik.Models
                     var size = pageItem.ImageInfo.ImageSize;
                     var imageWidth = (pageItem.MediaId.Value != MediaId.Unknown)
                         ? (!isNeedRotationSizeLandscape) ? (decimal)pageItem.MediaId.Value.GetMediaSize().Width : (decimal)pageItem.MediaId.Value.GetMediaSize().Height
-                        : LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width);
+                        : LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Width);
                     var imageHeight = (pageItem.MediaId.Value != MediaId.Unknown)
                         ? (!isNeedRotationSizeLandscape) ? (decimal)pageItem.MediaId.Value.GetMediaSize().Height : (decimal)pageItem.MediaId.Value.GetMediaSize().Width
-                        : LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height);
+                        : LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Height);
                     pageHeight = Math.Round(preset.LayoutWidth * (imageHeight / imageWidth), 1, MidpointRounding.AwayFromZero);
                 }
             }
@@ -515,10 +515,10 @@ namespace CalroVik.Models
                     var size = pageItem.ImageInfo.ImageSize;
                     var imageWidth = (pageItem.MediaId.Value != MediaId.Unknown)
                         ? (!isNeedRotationSizeLandscape) ? (decimal)pageItem.MediaId.Value.GetMediaSize().Width : (decimal)pageItem.MediaId.Value.GetMediaSize().Height
-                        : LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width);
+                        : LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Width);
                     var imageHeight = (pageItem.MediaId.Value != MediaId.Unknown)
                         ? (!isNeedRotationSizeLandscape) ? (decimal)pageItem.MediaId.Value.GetMediaSize().Height : (decimal)pageItem.MediaId.Value.GetMediaSize().Width
-                        : LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height);
+                        : LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Height);
                     pageWidth = Math.Round(preset.LayoutLength * (imageWidth / imageHeight), 1, MidpointRounding.AwayFromZero);
                 }
             }

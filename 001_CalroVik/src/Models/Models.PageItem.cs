@@ -29,7 +29,7 @@ namespace CalroVik.Models
         public ReactiveProperty<int> Page { get; private set; }
         public ReactiveProperty<string> ImageSource { get; private set; }
         public ReactiveProperty<string> ImageSourceFull { get; private set; }
-        public ImageInfomation ImageInfo = new ImageInfomation();
+        public ImageInformation ImageInfo = new ImageInformation();
 
         public bool IsImageSourceValid()
         {
@@ -80,7 +80,7 @@ namespace CalroVik.Models
                 }
                 else if (this.Type.Value == FileType.Jpeg || this.Type.Value == FileType.Tiff)
                 {
-                    width = (int)(LengthConvertUtil.GetMiilimeterValueFromInch(ImageInfo.ImageSize.Width) * 10);
+                    width = (int)(LengthConvertUtil.GetMillimeterValueFromInch(ImageInfo.ImageSize.Width) * 10);
                 }
                 return width;
             }
@@ -96,7 +96,7 @@ namespace CalroVik.Models
                 }
                 else if (this.Type.Value == FileType.Jpeg || this.Type.Value == FileType.Tiff)
                 {
-                    height = (int)(LengthConvertUtil.GetMiilimeterValueFromInch(ImageInfo.ImageSize.Height) * 10);
+                    height = (int)(LengthConvertUtil.GetMillimeterValueFromInch(ImageInfo.ImageSize.Height) * 10);
                 }
                 return height;
             }
@@ -169,7 +169,7 @@ namespace CalroVik.Models
             });
         }
 
-        public class ImageInfomation
+        public class ImageInformation
         {
             public System.Windows.Size OrgSize { get; set; }
             public double DpiX { get; set; }

@@ -56,7 +56,7 @@ namespace CalroVik.Models
         private static readonly string SEPT_PAGE_SIZE_ID_ISO_B1 = "ISOB1";
         private static readonly string SEPT_PAGE_SIZE_ID_ISO_B0 = "ISOB0";
         private static readonly string SEPT_PAGE_SIZE_ID_LETTER = "Letter";
-        private static readonly string SEPT_PAGE_SIZE_ID_LEAGAL = "Legal";
+        private static readonly string SEPT_PAGE_SIZE_ID_LEGAL = "Legal";
         private static readonly string SEPT_PAGE_SIZE_ID_US_B = "Tabloid";
         private static readonly string SEPT_PAGE_SIZE_ID_US_C = "AnsiC";
         private static readonly string SEPT_PAGE_SIZE_ID_US_D = "AnsiD";
@@ -146,7 +146,7 @@ namespace CalroVik.Models
                 !SetCopies(copies) ||
                 !SetPrinterQueueName(printerQueueName) ||
                 !SetPageSize(printPaperSizeWidth, printPaperSizeHeight) ||
-                !SetMargintOptions(isBorderless) ||
+                !SetMarginOptions(isBorderless) ||
                 !SetCutLine(isPrintPageLine) ||
                 !SetAutoRotate(isAutoRotate, isOrgLand, isLand) ||
                 !SetAutoCut(activeAutoCut) ||
@@ -285,7 +285,7 @@ namespace CalroVik.Models
         /// Borderless pairs auto-expand with standard margins; otherwise no-margin mode is off and
         /// the margin option is clip.
         /// </summary>
-        private bool SetMargintOptions(bool isBorderless)
+        private bool SetMarginOptions(bool isBorderless)
         {
             if (isBorderless)
             {
@@ -383,15 +383,15 @@ namespace CalroVik.Models
         {
             string targetValue = "";
 
-            if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_AUTO_SHEET)
+            if (activeSource == PicSetting.DISPLAYABLE_SOURCE_IDS_AUTO_SHEET)
             {
                 targetValue = SEPT_INPUT_SLOT_SHEET;
             }
-            else if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER)
+            else if (activeSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER)
             {
                 targetValue = SEPT_INPUT_SLOT_ROLL1;
             }
-            else if (activeSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+            else if (activeSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
             {
                 targetValue = SEPT_INPUT_SLOT_ROLL2;
             }
@@ -507,7 +507,7 @@ namespace CalroVik.Models
                 case MediaId.ISO_B1: pageSizeId = SEPT_PAGE_SIZE_ID_ISO_B1; break;
                 case MediaId.ISO_B0: pageSizeId = SEPT_PAGE_SIZE_ID_ISO_B0; break;
                 case MediaId.Letter: pageSizeId = SEPT_PAGE_SIZE_ID_LETTER; break;
-                case MediaId.Legal: pageSizeId = SEPT_PAGE_SIZE_ID_LEAGAL; break;
+                case MediaId.Legal: pageSizeId = SEPT_PAGE_SIZE_ID_LEGAL; break;
                 case MediaId.US_B: pageSizeId = SEPT_PAGE_SIZE_ID_US_B; break;
                 case MediaId.US_C: pageSizeId = SEPT_PAGE_SIZE_ID_US_C; break;
                 case MediaId.US_D: pageSizeId = SEPT_PAGE_SIZE_ID_US_D; break;

@@ -118,13 +118,13 @@ namespace CalroVik.Models
                 currentPageItem.ImageInfo.DpiX = dpiX;
                 currentPageItem.ImageInfo.DpiY = dpiY;
                 // A resolution unit of 3 means centimetres. Any other value is treated as inches.
-                currentPageItem.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
+                currentPageItem.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInformation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInformation.ResolutionUnitType.DotPerInch;
                 currentPageItem.ImageInfo.Orientation = Orientation;
                 // Pixels divided by DPI gives inches, which are then converted to mm. For example,
                 // 2480 / 300 = 8.267 in, which is about 210 mm. A DPI of 0 would throw
                 // DivideByZeroException.
-                decimal pageWidth = LengthConvertUtil.GetMiilimeterValueFromInch((decimal)currentPageItem.ImageInfo.OrgSize.Width / (decimal)currentPageItem.ImageInfo.DpiX);
-                decimal pageHeight = LengthConvertUtil.GetMiilimeterValueFromInch((decimal)currentPageItem.ImageInfo.OrgSize.Height / (decimal)currentPageItem.ImageInfo.DpiY);
+                decimal pageWidth = LengthConvertUtil.GetMillimeterValueFromInch((decimal)currentPageItem.ImageInfo.OrgSize.Width / (decimal)currentPageItem.ImageInfo.DpiX);
+                decimal pageHeight = LengthConvertUtil.GetMillimeterValueFromInch((decimal)currentPageItem.ImageInfo.OrgSize.Height / (decimal)currentPageItem.ImageInfo.DpiY);
                 var mediaId = new Size((double)pageWidth, (double)pageHeight).GetMatchedMediaId();
                 currentPageItem.MediaId.Value = mediaId;
             }

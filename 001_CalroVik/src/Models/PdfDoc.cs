@@ -136,7 +136,7 @@ namespace CalroVik.Models
             return true;
         }
 
-        public void SetPriner(string printerName)
+        public void SetPrinter(string printerName)
         {
             this.printerName = printerName;
         }
@@ -155,7 +155,7 @@ namespace CalroVik.Models
         }
 
         /// <summary>
-        /// Requires both an open document and a printer name set through SetPriner; the printer is
+        /// Requires both an open document and a printer name set through SetPrinter; the printer is
         /// applied again on every call.
         /// </summary>
         public bool PrintPage(int pageIndex, int numCopies, decimal scale, bool centerCropBox)

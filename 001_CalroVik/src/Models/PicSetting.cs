@@ -24,11 +24,11 @@ namespace CalroVik.Models
         /// <summary>
         /// Only these source ids are shown; ConvertSourceKind maps the same four.
         /// </summary>
-        private readonly int[] _displayableSourceIds = { DISPALYABLE_SOURCE_IDS_ROLL_PAPER, DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND, DISPALYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER, DISPALYABLE_SOURCE_IDS_AUTO_SHEET };
-        public const int DISPALYABLE_SOURCE_IDS_ROLL_PAPER = 530;
-        public const int DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND = 532;
-        public const int DISPALYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER = 7;
-        public const int DISPALYABLE_SOURCE_IDS_AUTO_SHEET = 4;
+        private readonly int[] _displayableSourceIds = { DISPLAYABLE_SOURCE_IDS_ROLL_PAPER, DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND, DISPLAYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER, DISPLAYABLE_SOURCE_IDS_AUTO_SHEET };
+        public const int DISPLAYABLE_SOURCE_IDS_ROLL_PAPER = 530;
+        public const int DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND = 532;
+        public const int DISPLAYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER = 7;
+        public const int DISPLAYABLE_SOURCE_IDS_AUTO_SHEET = 4;
         private const int PICEX_BPROP_ASF = 0x00000001;
         private const int PICEX_BPROP_MANUAL = 0x00000002;
         private const int PICEX_BPROP_LONGPAPER = 0x00000004;
@@ -516,7 +516,7 @@ namespace CalroVik.Models
                     // taken the same way round before fitting to the roll.
                     int orgw = sizeInfo.IsOrgLand ? sizeInfo.OrgHeight : sizeInfo.OrgWidth;
                     int orgh = sizeInfo.IsOrgLand ? sizeInfo.OrgWidth : sizeInfo.OrgHeight;
-                    int rollWidth = this.RollWidthNoMagin;
+                    int rollWidth = this.RollWidthNoMargin;
                     int w = 0;
                     int h = 0;
                     decimal ratio = default;
@@ -1076,8 +1076,8 @@ namespace CalroVik.Models
                              || sizeInfo.FileType == FileType.Tiff)
                     {
                         size = sizeInfo.ImageInfo.ImageSize;
-                        pageWidth = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Width) * 10;
-                        pageHeight = (int)LengthConvertUtil.GetMiilimeterValueFromInch((decimal)size.Height) * 10;
+                        pageWidth = (int)LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Width) * 10;
+                        pageHeight = (int)LengthConvertUtil.GetMillimeterValueFromInch((decimal)size.Height) * 10;
                     }
 
                     int long_length = (pageWidth > pageHeight) ? pageWidth : pageHeight;
@@ -2035,7 +2035,7 @@ namespace CalroVik.Models
                 { 422, 423 }
             };
 
-            int[] epsonBondTypeS = { 306, 274, 318, 422, 327 };
+            int[] epsonBondTypes = { 306, 274, 318, 422, 327 };
 
             // Holds the line-drawing ids plus further ids that take CAD colour management without
             // a swap.
@@ -2069,7 +2069,7 @@ namespace CalroVik.Models
                             {
                                 colorManageType = PIC_COLORMANAGEMENTEX_CAD;
                             }
-                            else if (!epsonBondTypeS.Contains(curMediaId))
+                            else if (!epsonBondTypes.Contains(curMediaId))
                             {
                                 colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                             }
@@ -2085,7 +2085,7 @@ namespace CalroVik.Models
                         else
                         {
                             // Without that flag a line-drawing media is moved back to its regular
-                            // id. Media in epsonBondTypeS keep mode 0 and end on DCM auto.
+                            // id. Media in epsonBondTypes keep mode 0 and end on DCM auto.
                             if (lineDrawType.ContainsValue(curMediaId))
                             {
                                 //メディア再選択
@@ -2102,7 +2102,7 @@ namespace CalroVik.Models
                                     colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                                 }
                             }
-                            else if (!epsonBondTypeS.Contains(curMediaId))
+                            else if (!epsonBondTypes.Contains(curMediaId))
                             {
                                 if (this._isOperaRoll)
                                 {
@@ -2174,7 +2174,7 @@ namespace CalroVik.Models
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_CAD;
                         }
-                        else if (!epsonBondTypeS.Contains(curMediaId))
+                        else if (!epsonBondTypes.Contains(curMediaId))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                         }
@@ -2280,10 +2280,10 @@ namespace CalroVik.Models
                         }
 
                         // This is two steps. An unsupported mode falls to DCM default unless the
-                        // media is in epsonBondTypeS, and anything still unsupported then falls to
+                        // media is in epsonBondTypes, and anything still unsupported then falls to
                         // DCM auto.
                         if (!this._drvSpec.ColorManagementExList.Contains(colorManageType)
-                            && !epsonBondTypeS.Contains(curMediaId))
+                            && !epsonBondTypes.Contains(curMediaId))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                         }
@@ -2373,7 +2373,7 @@ namespace CalroVik.Models
                         }
 
                         if (!this._drvSpec.ColorManagementExList.Contains(colorManageType)
-                            && !epsonBondTypeS.Contains(curMediaId))
+                            && !epsonBondTypes.Contains(curMediaId))
                         {
                             colorManageType = PIC_COLORMANAGEMENTEX_DCM_DEFAULT;
                         }
@@ -3147,15 +3147,15 @@ namespace CalroVik.Models
         /// </summary>
         private PrinterInfo.SourceKindEnum ConvertSourceKind(int sourceId)
         {
-            if (sourceId == DISPALYABLE_SOURCE_IDS_ROLL_PAPER || sourceId == DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+            if (sourceId == DISPLAYABLE_SOURCE_IDS_ROLL_PAPER || sourceId == DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
             {
                 return PrinterInfo.SourceKindEnum.RollPaper;
             }
-            else if (sourceId == DISPALYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER)
+            else if (sourceId == DISPLAYABLE_SOURCE_IDS_AUTO_SHEET_FEEDER)
             {
                 return PrinterInfo.SourceKindEnum.ASF;
             }
-            else if (sourceId == DISPALYABLE_SOURCE_IDS_AUTO_SHEET)
+            else if (sourceId == DISPLAYABLE_SOURCE_IDS_AUTO_SHEET)
             {
                 return PrinterInfo.SourceKindEnum.Manual;
             }
@@ -3217,11 +3217,11 @@ namespace CalroVik.Models
             // only non-roll sources keep the status value.
             UpdateActiveRoll(this._prnStatus.StatusCode);
             var source = this.ActiveSource;
-            if (source == DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+            if (source == DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
             {
                 this._activeRoll = SECOND_ROLL;
             }
-            else if (source == DISPALYABLE_SOURCE_IDS_ROLL_PAPER)
+            else if (source == DISPLAYABLE_SOURCE_IDS_ROLL_PAPER)
             {
                 this._activeRoll = FIRST_ROLL;
             }
@@ -3402,8 +3402,8 @@ namespace CalroVik.Models
 
             // Borderless is switched off while the roll sizes are read, then restored with AutoCut
             // written again.
-            bool isChengedBorderless = this.IsBorderless;
-            if (isChengedBorderless)
+            bool isChangedBorderless = this.IsBorderless;
+            if (isChangedBorderless)
             {
                 this._drvSetting.SetNoMargin(false, 0);
             }
@@ -3484,9 +3484,9 @@ namespace CalroVik.Models
 
             // Name and width come from the id of the active roll.
             this._rollSizeName = this._drvSpec.ToRollSizeName(this.RollWidthId, ref this._rollWidth);
-            if (isChengedBorderless)
+            if (isChangedBorderless)
             {
-                this._drvSetting.SetNoMargin(isChengedBorderless, 1);
+                this._drvSetting.SetNoMargin(isChangedBorderless, 1);
                 this._drvSetting.AutoCut = this._activeAutoCut;
             }
 
@@ -3887,7 +3887,7 @@ namespace CalroVik.Models
         /// <summary>
         /// The source name is taken from the shared instance, not this one.
         /// </summary>
-        public string PrinterInfotPaperSourceName(int sourceValue)
+        public string PrinterInfoPaperSourceName(int sourceValue)
         {
             if (this.ConvertSourceKind(sourceValue) == PrinterInfo.SourceKindEnum.RollPaper)
             {
@@ -3974,7 +3974,7 @@ namespace CalroVik.Models
             get { return this._rollWidth; }
         }
 
-        public int RollWidthNoMagin
+        public int RollWidthNoMargin
         {
             get { return this._rollWidth + ROLLWIDTH_MARGIN; }
         }

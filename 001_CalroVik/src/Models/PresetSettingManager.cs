@@ -201,12 +201,12 @@ namespace CalroVik.Models
                         }
 
                         //印刷するロールを選択（RCL2対応）変更のチェック
-                        if (newPresetSetting.PaperSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+                        if (newPresetSetting.PaperSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
                         {
                             if (!PicSetting.Current.IsMultiRollSupportedDevice(printer.DriverName))
                             {
                                 Log.Current.Debug($"- PaperSource 532->530");
-                                newPresetSetting.PaperSource = PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER;
+                                newPresetSetting.PaperSource = PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER;
                             }
                         }
 
@@ -298,12 +298,12 @@ namespace CalroVik.Models
                         }
 
                         //印刷するロールを選択（RCL2対応）変更のチェック
-                        if (newPresetSetting.PaperSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+                        if (newPresetSetting.PaperSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
                         {
                             if (!PicSetting.Current.IsMultiRollSupportedDevice(printer.DriverName))
                             {
                                 Log.Current.Debug($"- PaperSource 532->530");
-                                newPresetSetting.PaperSource = PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER;
+                                newPresetSetting.PaperSource = PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER;
                             }
                         }
 
@@ -669,7 +669,7 @@ namespace CalroVik.Models
                 {
                     PresetId = Guid.NewGuid(),
                     PresetName = "Template1 (CAD)",
-                    PaperSource = DISPALYABLE_SOURCE_IDS_ROLL_PAPER,
+                    PaperSource = DISPLAYABLE_SOURCE_IDS_ROLL_PAPER,
                     RollWidthId = PresetSetting.ROLL_WIDTH_ID_PRESET_DEFAULT_VALUE,
                     Layout = LayoutEnum.OriginalSize,
                     IsAutoRotation = true,
@@ -689,7 +689,7 @@ namespace CalroVik.Models
                 {
                     PresetId = Guid.NewGuid(),
                     PresetName = "Template2 (Poster)",
-                    PaperSource = DISPALYABLE_SOURCE_IDS_ROLL_PAPER,
+                    PaperSource = DISPLAYABLE_SOURCE_IDS_ROLL_PAPER,
                     RollWidthId = PresetSetting.ROLL_WIDTH_ID_PRESET_DEFAULT_VALUE,
                     Layout = LayoutEnum.RollPaperShort,
                     IsAutoRotation = true,
@@ -717,7 +717,7 @@ namespace CalroVik.Models
             {
                 PresetId = Guid.NewGuid(),
                 PresetName = Resources.IDS_Preset_CurrentSetting,
-                PaperSource = DISPALYABLE_SOURCE_IDS_ROLL_PAPER,
+                PaperSource = DISPLAYABLE_SOURCE_IDS_ROLL_PAPER,
                 RollWidthId = PresetSetting.ROLL_WIDTH_ID_PRESET_DEFAULT_VALUE,
                 Layout = LayoutEnum.RollPaperShort,
                 IsAutoRotation = true,
@@ -982,12 +982,12 @@ namespace CalroVik.Models
 
                     //印刷ソースにマルチロールが設定されている状態で
                     //サポート対象外プリンタに置き換わったら7PXとかになるので0を指定する
-                    if (presetSetting.PaperSource == PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
+                    if (presetSetting.PaperSource == PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER_SECOND)
                     {
                         if (!PicSetting.Current.IsMultiRollSupportedDevice(printer.DriverName))
                         {
                             Log.Current.Debug($"- PaperSource 532->530");
-                            presetSetting.PaperSource = PicSetting.DISPALYABLE_SOURCE_IDS_ROLL_PAPER;
+                            presetSetting.PaperSource = PicSetting.DISPLAYABLE_SOURCE_IDS_ROLL_PAPER;
                         }
                     }
 

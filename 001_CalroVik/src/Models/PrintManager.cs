@@ -415,7 +415,7 @@ namespace CalroVik.Models
                     }
 
                     // printing
-                    pdfDoc.SetPriner(pic.ActivePrinter);
+                    pdfDoc.SetPrinter(pic.ActivePrinter);
                     pdfDoc.SetDevMode(pic.GetDevMode());
                     if (!pdfDoc.PrintPage(pageIndex, numCopies, outputInputPaperSize.Scale, outputInputPaperSize.ToCenter))
                     {
@@ -522,7 +522,7 @@ namespace CalroVik.Models
                 item.ImageInfo.DpiX = dpiX;
                 item.ImageInfo.DpiY = dpiY;
                 // A unit value of 3 means per-centimetre; every other value means per-inch.
-                item.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInfomation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInfomation.ResolutionUnitType.DotPerInch;
+                item.ImageInfo.ResolutionUnit = (resolutionUnit == 3) ? PageItem.ImageInformation.ResolutionUnitType.DotPerCentimeter : PageItem.ImageInformation.ResolutionUnitType.DotPerInch;
                 item.ImageInfo.Orientation = orientation;
                 Log.Current.Debug($"OrgSize[{orgSize}],Dpi[{dpiX},{dpiY}],");
 

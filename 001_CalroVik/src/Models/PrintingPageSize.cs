@@ -21,7 +21,7 @@ namespace CalroVik.Models
         public int OrgHeight { get; set; }
         public FileType FileType { get; set; }
         public Size MediaSizeMM { get; set; }
-        public PageItem.ImageInfomation ImageInfo { get; set; }
+        public PageItem.ImageInformation ImageInfo { get; set; }
 
         public bool IsOrgLand { get { return (OrgWidth > OrgHeight); } }
 

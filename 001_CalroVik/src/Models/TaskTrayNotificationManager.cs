@@ -352,11 +352,11 @@ namespace CalroVik.Models
             // fails, the raw size is used.
             MediaId targetMediaId = (item.MediaId.Value == MediaId.Unknown) ? MediaIdEnumExtention.GetMatchedMediaId(item.MediaSizeMM.Value) : item.MediaId.Value;
             Size targetMediaSize = (targetMediaId != MediaId.Unknown) ? MediaIdEnumExtention.GetMediaSize(targetMediaId) : item.MediaSizeMM.Value;
-            double adjustMediaWitdh = Math.Min(targetMediaSize.Width, targetMediaSize.Height);
+            double adjustMediaWidth = Math.Min(targetMediaSize.Width, targetMediaSize.Height);
             double adjustMediaHeight = Math.Max(targetMediaSize.Width, targetMediaSize.Height);
             
             // This is OR, not AND, so a page only as long as A3 but narrower still counts.
-            if (a3mediaSize.Width <= adjustMediaWitdh || a3mediaSize.Height <= adjustMediaHeight)
+            if (a3mediaSize.Width <= adjustMediaWidth || a3mediaSize.Height <= adjustMediaHeight)
             {
                 return true;
             }
@@ -434,14 +434,14 @@ namespace CalroVik.Models
 
                                     if (File.Exists(pageItem.FilePath.Value) && File.Exists(pageItem.ImageSource.Value))
                                     {
-                                        var dounroadFileInfo = new PageItemFileInfo(pageItem.FilePath.Value, pageItem.ImageSource.Value, tempPageItems.Count);
+                                        var downloadFileInfo = new PageItemFileInfo(pageItem.FilePath.Value, pageItem.ImageSource.Value, tempPageItems.Count);
 
                                         var app = Application.Current as App;
                                         app.SetAppStatusIsOpenFileMessageWindowClosed(false);
 
                                         AppStatus.Current.IsShowFileSelected = true;
 
-                                        app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<AppendFileMessageWindowOpenEventArgs>>().Publish(new AppendFileMessageWindowOpenEventArgs { FileInfo = dounroadFileInfo });
+                                        app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<AppendFileMessageWindowOpenEventArgs>>().Publish(new AppendFileMessageWindowOpenEventArgs { FileInfo = downloadFileInfo });
 
                                         // Yields briefly so that subscribers can set
                                         // IsOpenFileMessageWindowCloseToReOpen before it is read.
@@ -464,14 +464,14 @@ namespace CalroVik.Models
                                                 break;
                                             }
 
-                                            app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<AppendFileMessageWindowOpenEventArgs>>().Publish(new AppendFileMessageWindowOpenEventArgs { FileInfo = dounroadFileInfo });
+                                            app.eventAggregator.GetEvent<Prism.Events.PubSubEvent<AppendFileMessageWindowOpenEventArgs>>().Publish(new AppendFileMessageWindowOpenEventArgs { FileInfo = downloadFileInfo });
                                         }
 
                                         try
                                         {
                                             // The thumbnail is deleted after publishing, and any
                                             // failure is ignored.
-                                            File.Delete(dounroadFileInfo.ImageSource);
+                                            File.Delete(downloadFileInfo.ImageSource);
                                         }
                                         catch
                                         {
@@ -486,7 +486,7 @@ namespace CalroVik.Models
                                             // 100 items.
                                             lock (addFileQueueLock)
                                             {
-                                                addFileQueue.Add(dounroadFileInfo);
+                                                addFileQueue.Add(downloadFileInfo);
                                             }
                                         }
                                     }

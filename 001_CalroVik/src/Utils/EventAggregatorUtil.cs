@@ -45,7 +45,7 @@ namespace CalroVik.Utils
     class CurrentPresetUpdatedEventArgs
     {
         /// <summary> Printer情報の更新が必要か </summary>
-        public bool ReqiureUpdatePrinterInfo
+        public bool RequireUpdatePrinterInfo
         {
             get;
             set;

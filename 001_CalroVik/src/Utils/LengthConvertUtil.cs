@@ -13,12 +13,12 @@ namespace CalroVik.Utils
         public static readonly decimal INCH_TO_MILLIMETER_COEFFICIENT = 25.4m;
 
 
-        public static double GetMiilimeterValueFromInch(double inchValue)
+        public static double GetMillimeterValueFromInch(double inchValue)
         {
-            return (double)GetMiilimeterValueFromInch((decimal)inchValue);
+            return (double)GetMillimeterValueFromInch((decimal)inchValue);
         }
 
-        public static decimal GetMiilimeterValueFromInch(decimal inchValue)
+        public static decimal GetMillimeterValueFromInch(decimal inchValue)
         {
             // Rounds to 0.1 mm, with halves rounded away from zero. For example, 1.25 in is 31.75
             // mm, which gives 31.8.

@@ -27,10 +27,10 @@ namespace CalroVik.Utils
                 }
                 else
                 {
-                    T tParend = FindVisualParent<T>(parent);
-                    if (tParend != null)
+                    T tParent = FindVisualParent<T>(parent);
+                    if (tParent != null)
                     {
-                        result = tParend;
+                        result = tParent;
                     }
                     else
                     {

@@ -114,10 +114,10 @@ namespace CalroVik.Utils
             {
                 // lParam must point to a COPYDATASTRUCT that is valid only while the sender waits.
                 // Any failure yields false with an empty string.
-                COPYDATASTRUCT recieveData = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                type = recieveData.dwData;
-                byte[] bytes = new byte[recieveData.cbData];
-                Marshal.Copy(recieveData.lpData, bytes, 0, recieveData.cbData);
+                COPYDATASTRUCT receiveData = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                type = receiveData.dwData;
+                byte[] bytes = new byte[receiveData.cbData];
+                Marshal.Copy(receiveData.lpData, bytes, 0, receiveData.cbData);
                 data = Encoding.Unicode.GetString(bytes);
                 return true;
             }

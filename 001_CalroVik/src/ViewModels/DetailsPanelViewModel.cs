@@ -32,7 +32,7 @@ namespace CalroVik.ViewModels
 
         public ReactiveProperty<PrinterInfo.SourceKindEnum> PaperSource { get; private set; } = new ReactiveProperty<PrinterInfo.SourceKindEnum>();
 
-        public ReactiveProperty<bool> IsPrinterInfoVaild { get; private set; } = new ReactiveProperty<bool>();
+        public ReactiveProperty<bool> IsPrinterInfoValid { get; private set; } = new ReactiveProperty<bool>();
 
         public ReactiveProperty<Uri> ThumbnailImageSource { get; private set; } = new ReactiveProperty<Uri>();
 
@@ -215,7 +215,7 @@ namespace CalroVik.ViewModels
                                     .ToReactiveProperty()
                                     .AddTo(Disposable);
 
-            IsPrinterInfoVaild = PicSetting.Current.PrinterInfo
+            IsPrinterInfoValid = PicSetting.Current.PrinterInfo
                                            .ObserveProperty(x => x.IsValid)
                                            .ToReactiveProperty()
                                            .AddTo(Disposable);
@@ -223,7 +223,7 @@ namespace CalroVik.ViewModels
             PaperSourceName = PresetPaperSource
                               .Select(v =>
                               {
-                                  return PicSetting.Current.PrinterInfotPaperSourceName(v);
+                                  return PicSetting.Current.PrinterInfoPaperSourceName(v);
                               })
                               .ToReadOnlyReactiveProperty()
                               .AddTo(Disposable);
@@ -286,8 +286,8 @@ namespace CalroVik.ViewModels
                 // For JPEG and TIFF an unknown media uses the image size, which is treated as
                 // inches: converted for millimetre display, else rounded to two places, e.g. 4.125
                 // becomes 4.13. An empty image size shows as 0.
-                size_width = imageSize == Size.Empty ? 0 : mediaId == MediaId.Unknown ? AppSettings.Current.Data.Unit == UnitType.Millimeter ? LengthConvertUtil.GetMiilimeterValueFromInch(imageSize.Width) : Math.Round(imageSize.Width, 2, MidpointRounding.AwayFromZero) : AppSettings.Current.Data.Unit == UnitType.Millimeter ? mediaId.GetMediaSize().Width : LengthConvertUtil.GetInchValueFromMillimeter(mediaId.GetMediaSize().Width);
-                size_height = imageSize == Size.Empty ? 0 : mediaId == MediaId.Unknown ? AppSettings.Current.Data.Unit == UnitType.Millimeter ? LengthConvertUtil.GetMiilimeterValueFromInch(imageSize.Height) : Math.Round(imageSize.Height, 2, MidpointRounding.AwayFromZero) : AppSettings.Current.Data.Unit == UnitType.Millimeter ? mediaId.GetMediaSize().Height : LengthConvertUtil.GetInchValueFromMillimeter(mediaId.GetMediaSize().Height);
+                size_width = imageSize == Size.Empty ? 0 : mediaId == MediaId.Unknown ? AppSettings.Current.Data.Unit == UnitType.Millimeter ? LengthConvertUtil.GetMillimeterValueFromInch(imageSize.Width) : Math.Round(imageSize.Width, 2, MidpointRounding.AwayFromZero) : AppSettings.Current.Data.Unit == UnitType.Millimeter ? mediaId.GetMediaSize().Width : LengthConvertUtil.GetInchValueFromMillimeter(mediaId.GetMediaSize().Width);
+                size_height = imageSize == Size.Empty ? 0 : mediaId == MediaId.Unknown ? AppSettings.Current.Data.Unit == UnitType.Millimeter ? LengthConvertUtil.GetMillimeterValueFromInch(imageSize.Height) : Math.Round(imageSize.Height, 2, MidpointRounding.AwayFromZero) : AppSettings.Current.Data.Unit == UnitType.Millimeter ? mediaId.GetMediaSize().Height : LengthConvertUtil.GetInchValueFromMillimeter(mediaId.GetMediaSize().Height);
             }
             else
             {

@@ -33,7 +33,7 @@ namespace CalroVik.ViewModels
         private static readonly string HOW_TO_URL = @"https://howto.example/playlist";
         private static readonly string HOW_TO_ZH_HANS_URL = @"https://howto-zh.example/videomanual";
         private static readonly string HELP_BASE_URL = @"https://help.example/manual/";
-        public Dictionary<RoutedCommand, ICommand> AddionalRegisterCommands { get; private set; }
+        public Dictionary<RoutedCommand, ICommand> AdditionalRegisterCommands { get; private set; }
         private enum PrintOperationState
         {
             Standby,
@@ -220,7 +220,7 @@ namespace CalroVik.ViewModels
                         if (!AppStatus.Current.IsDuringUpdatePrintSetting)
                         {
                             EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<CurrentPresetUpdatedEventArgs>>()
-                                .Publish(new CurrentPresetUpdatedEventArgs() { ReqiureUpdatePrinterInfo = true });
+                                .Publish(new CurrentPresetUpdatedEventArgs() { RequireUpdatePrinterInfo = true });
                             EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<SelectedPresetSettingChangedEventArgs>>()
                                 .Publish(new SelectedPresetSettingChangedEventArgs());
                         }
@@ -232,7 +232,7 @@ namespace CalroVik.ViewModels
             // SelectedItems
             PageItemManager.Instance.SelectedPageItems.CollectionChangedAsObservable().Subscribe((s) =>
             {
-                ShowPreviewTumbnail();
+                ShowPreviewThumbnail();
             });
 
             IsPresetSelectable = Observable.CombineLatest(
@@ -455,7 +455,7 @@ namespace CalroVik.ViewModels
                 ShowHelp();
             });
 
-            AddionalRegisterCommands = new Dictionary<RoutedCommand, ICommand>()
+            AdditionalRegisterCommands = new Dictionary<RoutedCommand, ICommand>()
             {
                 {   MainMenu.ShowPreferencesCommand ,ShowPreferencesCommand },
                 {   MainMenu.HowToCommand ,HowToCommand },
@@ -657,7 +657,7 @@ namespace CalroVik.ViewModels
                     // Update core setting and Get Printer Info Async.
                     Application.Current.Dispatcher.BeginInvoke((Action)(async () =>
                     {
-                        if (args.ReqiureUpdatePrinterInfo)
+                        if (args.RequireUpdatePrinterInfo)
                         {
                             Log.Current.Debug($"=== {nameof(PicSetting.UpdatePrinterInfoAsync)} - Start. Preset = {currentPreset.PresetName} ===");
                             await PicSetting.Current.UpdatePrinterInfoAsync();
@@ -670,7 +670,7 @@ namespace CalroVik.ViewModels
                         });
 
                         // For Hybrid SDPF.
-                        if (args.ReqiureUpdatePrinterInfo)
+                        if (args.RequireUpdatePrinterInfo)
                         {
                             if (!PicSetting.Current.PrinterInfo.IsValid)
                             {
@@ -1459,7 +1459,7 @@ namespace CalroVik.ViewModels
         /// <summary>
         /// Show preview thmbnail.
         /// </summary>
-        private void ShowPreviewTumbnail()
+        private void ShowPreviewThumbnail()
         {
             PageItem selectedItem = null;
             // A preview is published only when exactly one page is selected. Otherwise null is

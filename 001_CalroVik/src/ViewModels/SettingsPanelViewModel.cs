@@ -140,8 +140,8 @@ namespace CalroVik.ViewModels
                     }
                     else
                     {
-                        LayoutWidth.Value = LengthConvertUtil.GetMiilimeterValueFromInch(LayoutWidthInch.Value);
-                        LayoutHeight.Value = LengthConvertUtil.GetMiilimeterValueFromInch(LayoutHeightInch.Value);
+                        LayoutWidth.Value = LengthConvertUtil.GetMillimeterValueFromInch(LayoutWidthInch.Value);
+                        LayoutHeight.Value = LengthConvertUtil.GetMillimeterValueFromInch(LayoutHeightInch.Value);
 
                     }
                 }).AddTo(Disposable);
@@ -277,7 +277,7 @@ namespace CalroVik.ViewModels
             RollPaperSizeValue.Value = PresetSettingManager.Instance.CurrentPreset.Value.RollWidthId;
             // This runs before CurrentRollPaperWidth is read, so the width is looked up from an id
             // that is known to be in the list.
-            CoreceRollWidthId();
+            CoerceRollWidthId();
             AppStatus.Current.CurrentRollPaperWidth = PicSetting.Current.GetRollWidth(RollPaperSizeValue.Value);
 
             OnPropertyChanged(new PropertyChangedEventArgs("RollPaperSizeValue"));
@@ -312,7 +312,7 @@ namespace CalroVik.ViewModels
         }
 
 
-        void CoreceRollWidthId()
+        void CoerceRollWidthId()
         {
             // A roll width id that is not in RollSizeList is replaced by the first listed size and
             // saved at once, so the preset never keeps an id the combo box cannot show. If
@@ -403,8 +403,8 @@ namespace CalroVik.ViewModels
 
             // Only a printer or paper source change asks listeners to fetch the printer
             // information again. All other edits reuse what is already cached.
-            var reqiureUpdatePrinterInfo = changedPropertyName == EditPropertyName.PRINTER_NAME || changedPropertyName == EditPropertyName.PAPER_SOURCE;
-            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<CurrentPresetUpdatedEventArgs>>().Publish(new CurrentPresetUpdatedEventArgs(){ReqiureUpdatePrinterInfo = reqiureUpdatePrinterInfo});
+            var requireUpdatePrinterInfo = changedPropertyName == EditPropertyName.PRINTER_NAME || changedPropertyName == EditPropertyName.PAPER_SOURCE;
+            EventAggregatorUtil.EventAggregator.GetEvent<PubSubEvent<CurrentPresetUpdatedEventArgs>>().Publish(new CurrentPresetUpdatedEventArgs(){RequireUpdatePrinterInfo = requireUpdatePrinterInfo});
 
             // Layout-related edits request an animated redraw. The list is rebuilt on each call
             // and compared by string value.
@@ -441,7 +441,7 @@ namespace CalroVik.ViewModels
             public static readonly string HIGH_QUALITY = "isHighQuality";
             public static readonly string MEDIA_TYPE = "mediaType";
             public static readonly string AUTO_CUT = "autoCut";
-            public static readonly string CONDITION_SUSPENTION = "conditionSuspention";
+            public static readonly string CONDITION_SUSPENSION = "conditionSuspention";
             public static readonly string AUTO_ROTATE = "isAutoRotate";
             public static readonly string PRINT_PAGE_LINE = "isPrintPageLine";
             public static readonly string PRINT_PREVIEW = "isPrintPreview";
@@ -492,7 +492,7 @@ namespace CalroVik.ViewModels
             }
             else if (propertyName == EditPropertyName.LAYOUT_WIDTH_INCH)
             {
-                PicSetting.UserWidth = LengthConvertUtil.GetMiilimeterValueFromInch(LayoutWidthInch.Value);
+                PicSetting.UserWidth = LengthConvertUtil.GetMillimeterValueFromInch(LayoutWidthInch.Value);
             }
             else if (propertyName == EditPropertyName.LAYOUT_HEIGHT)
             {
@@ -500,7 +500,7 @@ namespace CalroVik.ViewModels
             }
             else if (propertyName == EditPropertyName.LAYOUT_HEIGHT_INCH)
             {
-                PicSetting.UserHeight = LengthConvertUtil.GetMiilimeterValueFromInch(LayoutHeightInch.Value);
+                PicSetting.UserHeight = LengthConvertUtil.GetMillimeterValueFromInch(LayoutHeightInch.Value);
             }
             else if (propertyName == EditPropertyName.BORDERLESS)
             {
@@ -549,7 +549,7 @@ namespace CalroVik.ViewModels
             {
                 PicSetting.ActiveAutoCut = ActiveAutocut.Value;
             }
-            else if (propertyName == EditPropertyName.CONDITION_SUSPENTION)
+            else if (propertyName == EditPropertyName.CONDITION_SUSPENSION)
             {
                 PicSetting.ActivePrintPendingCondition = ActivePrintPendingCondition.Value;
             }
@@ -709,7 +709,7 @@ namespace CalroVik.ViewModels
             IsPrintPreview.Value = PicSetting.IsPrintPreview;
 
             RollPaperSizeValue.Value = preset.RollWidthId;
-            CoreceRollWidthId();
+            CoerceRollWidthId();
             AppStatus.Current.CurrentRollPaperWidth = PicSetting.Current.GetRollWidth(RollPaperSizeValue.Value);
 
             // SettingPanelのバインディング反映（Notify）要求イベントを送出
@@ -825,8 +825,8 @@ namespace CalroVik.ViewModels
                 PaperSource = ActivePaperSource.Value,
                 Layout = ActiveLayout.Value,
                 LayoutOutputSize = ActiveDefinedSize.Value,
-                LayoutWidth = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutWidth.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutWidthInch.Value)),
-                LayoutLength = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutHeight.Value : LengthConvertUtil.GetMiilimeterValueFromInch(LayoutHeightInch.Value)),
+                LayoutWidth = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutWidth.Value : LengthConvertUtil.GetMillimeterValueFromInch(LayoutWidthInch.Value)),
+                LayoutLength = (AppSettings.Current.Data.Unit == UnitType.Millimeter ? LayoutHeight.Value : LengthConvertUtil.GetMillimeterValueFromInch(LayoutHeightInch.Value)),
                 IsAutoRotation = IsAutoRotate.Value,
                 IsBorderless = IsBorderless.Value,
                 IsPSUnit = IsPSUnit.Value,

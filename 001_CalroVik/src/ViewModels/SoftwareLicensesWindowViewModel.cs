@@ -12,12 +12,12 @@ namespace CalroVik.ViewModels
 {
     internal class SoftwareLicensesWindowViewModel : ViewModelBase
     {
-        public string LisencesText { get; private set; }
+        public string LicensesText { get; private set; }
 
         public SoftwareLicensesWindowViewModel()
             : base()
         {
-            LisencesText = GetSoftwareLicensesText();
+            LicensesText = GetSoftwareLicensesText();
         }
 
         private string GetSoftwareLicensesText()

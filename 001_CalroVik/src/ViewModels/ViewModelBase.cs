@@ -40,7 +40,7 @@ namespace CalroVik.ViewModels
         /// <summary>
         /// メッセージ通知を行う<see cref="InteractionRequest{T}" />を取得する
         /// </summary>
-        public InteractionRequest<ShowPredefinedMessageNotification> ShowPredefinedMessageRequst
+        public InteractionRequest<ShowPredefinedMessageNotification> ShowPredefinedMessageRequest
         {
             get;
             private set;
@@ -168,7 +168,7 @@ namespace CalroVik.ViewModels
                     // The result is read in the callback, so the dialog must be modal for Result
                     // to be set before the return on the next lines. Otherwise the default
                     // ShowMessageResult comes back.
-                    this.ShowPredefinedMessageRequst.Raise(
+                    this.ShowPredefinedMessageRequest.Raise(
                             new ShowPredefinedMessageNotification
                             {
                                 MessageId = messageId,
@@ -212,7 +212,7 @@ namespace CalroVik.ViewModels
                 {
                     ShowMessageResult result = new ShowMessageResult();
 
-                    this.ShowPredefinedMessageRequst.Raise(
+                    this.ShowPredefinedMessageRequest.Raise(
                             new ShowPredefinedMessageNotification
                             {
                                 MessageId = messageId,

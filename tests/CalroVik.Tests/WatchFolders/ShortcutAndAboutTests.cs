@@ -44,7 +44,7 @@ namespace CalroVik.Tests.WatchFolders
 
             var licences = File.ReadAllText(Path.Combine(Path.GetDirectoryName(exe), "Licenses.txt"));
             Assert.NotEmpty(licences);
-            Assert.Equal(licences, new SoftwareLicensesWindowViewModel().LisencesText);
+            Assert.Equal(licences, new SoftwareLicensesWindowViewModel().LicensesText);
         }
     }
 }
