@@ -1,5 +1,5 @@
 // Stand-in for the PDF engine wrapper EpsonLFP.APDFCLR (Mivolix.APDFLCLR.dll), written from its calls in
-// 001_CalroVik/src/Models/PdfDoc.cs. Page count, page size and one-page extraction hand on to PDFsharp; the
+// CalroVik/src/Models/PdfDoc.cs. Page count, page size and one-page extraction hand on to PDFsharp; the
 // engine renders nothing, so thumbnails and page images are blank white images. PrintPage spools each job into
 // <temp>/PrintSpool as "<guid>_<pdf file name>" (the page as a PDF) and "<guid>_<pdf file name>.txt" (a ticket,
 // one key=value per line: printer, pageIndex, copies, scale, centerCropBox, devModeLength).

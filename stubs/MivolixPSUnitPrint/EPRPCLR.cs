@@ -1,5 +1,5 @@
 // Stand-in for the printer's PS unit, MivolixPSUnitPrint.EPRPCLR (MivolixPSUnitPrint.dll), written from its calls
-// in 001_CalroVik/src/Models/PSUnitPrintManager.cs. It keeps every option it is given; Print copies the file set by
+// in CalroVik/src/Models/PSUnitPrintManager.cs. It keeps every option it is given; Print copies the file set by
 // SetFilePath into <temp>/PrintSpool as "<guid>_<file name>" with a ticket "<guid>_<file name>.txt", one key=value
 // per line, the key being the setter's name without "Set" (e.g. FileType=PDF, PageSizeWidth=1684).
 using System;
