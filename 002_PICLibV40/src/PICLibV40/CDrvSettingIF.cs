@@ -91,9 +91,8 @@ namespace PICLibV40
 		/// </summary>
 		public int SetNoMargin(bool in_bNoMargin, int in_lTrim)
 		{
-			bool bTest = true;
 			int lValue = 0;
-			if (bTest == in_bNoMargin) lValue = 1;
+			if (in_bNoMargin) lValue = 1;
 			return Module1.SetNoMargin(m_pDrvSetting, lValue, in_lTrim);
 		}
 

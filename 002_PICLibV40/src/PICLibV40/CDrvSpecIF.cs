@@ -82,11 +82,8 @@ namespace PICLibV40
 			get
 			{
 				List<string> atsSource = new List<string>();
-				CDrvSpecSourceData Source;
-				List<CDrvSpecSourceData>.Enumerator SourceEnum = m_SourceList.GetEnumerator();
-				while (SourceEnum.MoveNext())
+				foreach (CDrvSpecSourceData Source in m_SourceList)
 				{
-					Source = SourceEnum.Current;
 					if (!atsSource.Contains(Source.Name)) { atsSource.Add(Source.Name); }
 				}
 
@@ -101,11 +98,8 @@ namespace PICLibV40
 		{
 			out_lAttr = 0;
 			out_lEnlarge = 0;
-			CDrvSpecSourceData temp;
-			List<CDrvSpecSourceData>.Enumerator SourceEnum = m_SourceList.GetEnumerator();
-			while (SourceEnum.MoveNext())
+			foreach (CDrvSpecSourceData temp in m_SourceList)
 			{
-				temp = SourceEnum.Current;
 				if (string.Compare(in_SourceName, temp.Name) == 0)
 				{
 					out_lAttr    = temp.Attribute;
@@ -120,11 +114,8 @@ namespace PICLibV40
 		{
 			// ID 0 always maps to an empty name without searching.
 			if (in_lSourceID == 0) { return ""; }
-			CDrvSpecSourceData temp;
-			List<CDrvSpecSourceData>.Enumerator SourceEnum = m_SourceList.GetEnumerator();
-			while (SourceEnum.MoveNext())
+			foreach (CDrvSpecSourceData temp in m_SourceList)
 			{
-				temp = SourceEnum.Current;
 				if (in_lSourceID == temp.ID)
 				{
 					return temp.Name;
@@ -143,13 +134,10 @@ namespace PICLibV40
 			get
 			{
 				List<string> atsMedia = new List<string>();
-				CDrvSpecMediaData temp;
-				List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-				while (MediaEnum.MoveNext())
+				foreach (CDrvSpecMediaData temp in m_MediaList)
 				{
-					temp = MediaEnum.Current;
 					if (!atsMedia.Contains(temp.Name)) { atsMedia.Add(temp.Name); }
-					else if (temp.ID == 399) { atsMedia.Add(string.Concat(string.Concat(temp.Name, " - "), temp.InksetName)); }
+					else if (temp.ID == 399) { atsMedia.Add(temp.Name + " - " + temp.InksetName); }
 				}
 				return atsMedia;
 			}
@@ -161,11 +149,8 @@ namespace PICLibV40
 		public List<string> GetInksetList(string in_MediaName)
 		{
 			List<string> atsInkset = new List<string>();
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if ((string.Compare(in_MediaName, temp.Name) == 0) && (!atsInkset.Contains(temp.InksetName))) { atsInkset.Add(temp.InksetName); }
 			}
 			return atsInkset;
@@ -178,13 +163,10 @@ namespace PICLibV40
 		/// </summary>
 		public int ToMediaID(string in_MediaName, string in_InksetName)
 		{
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if (string.Compare(in_MediaName, temp.Name) == 0) { return temp.ID; }
-				else if ((temp.ID == 399) && (string.Compare(in_MediaName, string.Concat(string.Concat(temp.Name, " - "), temp.InksetName)) == 0)) { return temp.ID; }
+				else if ((temp.ID == 399) && (string.Compare(in_MediaName, temp.Name + " - " + temp.InksetName) == 0)) { return temp.ID; }
 			}
 			return 0;
 		}
@@ -192,11 +174,8 @@ namespace PICLibV40
 		public string ToMediaName(int in_lMediaID)
 		{
 			if (in_lMediaID == 0) { return ""; }
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if (in_lMediaID == temp.ID)
 				{
 					return temp.Name;
@@ -208,11 +187,8 @@ namespace PICLibV40
 		public string ToInksetNameFromMediaID(int in_lMediaID)
 		{
 			if (in_lMediaID == 0) { return ""; }
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if (in_lMediaID == temp.ID)
 				{
 					return temp.InksetName;
@@ -226,11 +202,8 @@ namespace PICLibV40
 		/// </summary>
 		public int ToInksetID(string in_InksetName)
 		{
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if (string.Compare(in_InksetName, temp.InksetName) == 0)
 				{
 					return temp.InksetID;
@@ -242,11 +215,8 @@ namespace PICLibV40
 		public string ToInksetName(int in_lInksetID)
 		{
 			if (in_lInksetID == 0) { return ""; }
-			CDrvSpecMediaData temp;
-			List<CDrvSpecMediaData>.Enumerator MediaEnum = m_MediaList.GetEnumerator();
-			while (MediaEnum.MoveNext())
+			foreach (CDrvSpecMediaData temp in m_MediaList)
 			{
-				temp = MediaEnum.Current;
 				if (in_lInksetID == temp.InksetID)
 				{
 					return temp.InksetName;
@@ -260,15 +230,13 @@ namespace PICLibV40
 		/// </summary>
 		public bool IsInksetAutoSelect()
 		{
-			bool bReturn = false;
-			if (Module1.GetSupportMultiPurposeMedia(m_pDrvSpec) != 0) { bReturn = true; }
-			return bReturn;
+			return Module1.GetSupportMultiPurposeMedia(m_pDrvSpec) != 0;
 		}
 
 		public List<string> QualityList { get { return ToStringList(m_QualityList); } }
 
 		public int ToQualityID(string in_QualityName)    { return ToID(in_QualityName, m_QualityList); }
-		public string ToQualityName(int in_lQuailtyID) { return ToName(in_lQuailtyID, m_QualityList); }
+		public string ToQualityName(int in_lQualityID) { return ToName(in_lQualityID, m_QualityList); }
 
 		public List<string> ColorList { get { return ToStringList(m_ColorList); } }
 
@@ -282,15 +250,12 @@ namespace PICLibV40
 		{
 			get
 			{
-				List<int> tatColorManagementEx = new List<int>();
-				CDrvSpecData ColorManagementEx;
-				List<CDrvSpecData>.Enumerator ColorManagementExEnum = m_ColorManagementExList.GetEnumerator();
-				while (ColorManagementExEnum.MoveNext())
+				List<int> atsColorManagementEx = new List<int>();
+				foreach (CDrvSpecData ColorManagementEx in m_ColorManagementExList)
 				{
-					ColorManagementEx = ColorManagementExEnum.Current;
-					if (!tatColorManagementEx.Contains(ColorManagementEx.ID)) { tatColorManagementEx.Add(ColorManagementEx.ID); }
+					if (!atsColorManagementEx.Contains(ColorManagementEx.ID)) { atsColorManagementEx.Add(ColorManagementEx.ID); }
 				}
-				return tatColorManagementEx;
+				return atsColorManagementEx;
 			}
 		}
 
@@ -298,25 +263,19 @@ namespace PICLibV40
 		{
 			get
 			{
-				List<string> pageSize = new List<string>();
-				CDrvSpecSizeData PageSize;
-				List<CDrvSpecSizeData>.Enumerator PageSizeEnum = m_PageSizeList.GetEnumerator();
-				while (PageSizeEnum.MoveNext())
+				List<string> atsPageSize = new List<string>();
+				foreach (CDrvSpecSizeData PageSize in m_PageSizeList)
 				{
-					PageSize = PageSizeEnum.Current;
-					if (!pageSize.Contains(PageSize.Name)) { pageSize.Add(PageSize.Name); }
+					if (!atsPageSize.Contains(PageSize.Name)) { atsPageSize.Add(PageSize.Name); }
 				}
-				return pageSize;
+				return atsPageSize;
 			}
 		}
 
 		public int ToPageSizeID(string in_PageSizeName)
 		{
-			CDrvSpecSizeData temp;
-			List<CDrvSpecSizeData>.Enumerator PageSizeEnum = m_PageSizeList.GetEnumerator();
-			while (PageSizeEnum.MoveNext())
+			foreach (CDrvSpecSizeData temp in m_PageSizeList)
 			{
-				temp = PageSizeEnum.Current;
 				if (string.Compare(in_PageSizeName, temp.Name) == 0)
 				{
 					return temp.ID;
@@ -333,11 +292,8 @@ namespace PICLibV40
 			out_lHeight = 0;
 			out_lWidth  = 0;
 			out_bEnable = false;
-			CDrvSpecSizeData temp;
-			List<CDrvSpecSizeData>.Enumerator PageSizeEnum = m_PageSizeList.GetEnumerator();
-			while (PageSizeEnum.MoveNext())
+			foreach (CDrvSpecSizeData temp in m_PageSizeList)
 			{
-				temp = PageSizeEnum.Current;
 				if (in_lPageSizeID == temp.ID)
 				{
 					out_lHeight = temp.Height;
@@ -353,11 +309,8 @@ namespace PICLibV40
 		{
 			out_lHeight = 0;
 			out_lWidth  = 0;
-			CDrvSpecSizeData temp;
-			List<CDrvSpecSizeData>.Enumerator PageSizeEnum = m_PageSizeList.GetEnumerator();
-			while (PageSizeEnum.MoveNext())
+			foreach (CDrvSpecSizeData temp in m_PageSizeList)
 			{
-				temp = PageSizeEnum.Current;
 				if (in_lPageSizeID == temp.ID)
 				{
 					out_lHeight = temp.Height;
@@ -374,41 +327,32 @@ namespace PICLibV40
 		/// </summary>
 		public List<string> ToPageSizeListFromRollWidth(int in_lRollWidth)
 		{
-			List<string> pageSize = new List<string>();
-			CDrvSpecSizeData PageSize;
-			List<CDrvSpecSizeData>.Enumerator PageSizeEnum = m_PageSizeList.GetEnumerator();
-			while (PageSizeEnum.MoveNext())
+			List<string> atsPageSize = new List<string>();
+			foreach (CDrvSpecSizeData PageSize in m_PageSizeList)
 			{
-				PageSize = PageSizeEnum.Current;
-				if ((PageSize.ID != 256) && (PageSize.Width <= in_lRollWidth)) { pageSize.Add(PageSize.Name); }
+				if ((PageSize.ID != 256) && (PageSize.Width <= in_lRollWidth)) { atsPageSize.Add(PageSize.Name); }
 			}
-			return pageSize;
+			return atsPageSize;
 		}
 
 		public List<string> RollSizeList
 		{
 			get
 			{
-				List<string> rollSize = new List<string>();
-				CDrvSpecSizeData RollSize;
-				List<CDrvSpecSizeData>.Enumerator RollSizeEnum = m_RollSizeList.GetEnumerator();
-				while (RollSizeEnum.MoveNext())
+				List<string> atsRollSize = new List<string>();
+				foreach (CDrvSpecSizeData RollSize in m_RollSizeList)
 				{
-					RollSize = RollSizeEnum.Current;
-					if (!rollSize.Contains(RollSize.Name)) { rollSize.Add(RollSize.Name); }
+					if (!atsRollSize.Contains(RollSize.Name)) { atsRollSize.Add(RollSize.Name); }
 				}
-				return rollSize;
+				return atsRollSize;
 			}
 		}
 
-		public int ToRollSizeID(string in_lRollSizeName)
+		public int ToRollSizeID(string in_RollSizeName)
 		{
-			CDrvSpecSizeData temp;
-			List<CDrvSpecSizeData>.Enumerator RollSizeEnum = m_RollSizeList.GetEnumerator();
-			while (RollSizeEnum.MoveNext())
+			foreach (CDrvSpecSizeData temp in m_RollSizeList)
 			{
-				temp = RollSizeEnum.Current;
-				if (string.Compare(in_lRollSizeName, temp.Name) == 0)
+				if (string.Compare(in_RollSizeName, temp.Name) == 0)
 				{
 					return temp.ID;
 				}
@@ -426,11 +370,8 @@ namespace PICLibV40
 			get
 			{
 				List<int> atsReduceEnlarge = new List<int>();
-				CDrvSpecData ReduceEnlarge;
-				List<CDrvSpecData>.Enumerator ReduceEnlargeEnum = m_ReduceEnlargeList.GetEnumerator();
-				while (ReduceEnlargeEnum.MoveNext())
+				foreach (CDrvSpecData ReduceEnlarge in m_ReduceEnlargeList)
 				{
-					ReduceEnlarge = ReduceEnlargeEnum.Current;
 					if (!atsReduceEnlarge.Contains(ReduceEnlarge.ID)) { atsReduceEnlarge.Add(ReduceEnlarge.ID); }
 				}
 				return atsReduceEnlarge;
@@ -442,16 +383,12 @@ namespace PICLibV40
 		/// </summary>
 		public bool IsSupportRollBorderless(int in_lRollWidthID)
 		{
-			bool b = true;
-			if (Module1.SpotRollBorderless(m_pDrvSpec, in_lRollWidthID) == 0) { b = false; }
-			return b;
+			return Module1.SpotRollBorderless(m_pDrvSpec, in_lRollWidthID) != 0;
 		}
 
 		public bool IsSupportPaperBorderless(int in_lPaperID)
 		{
-			bool b = true;
-			if (Module1.SpotPaperBorderless(m_pDrvSpec, in_lPaperID) == 0) { b = false; }
-			return b;
+			return Module1.SpotPaperBorderless(m_pDrvSpec, in_lPaperID) != 0;
 		}
 
 		/// <summary>
@@ -504,11 +441,8 @@ namespace PICLibV40
 		private static List<string> ToStringList(List<CDrvSpecStrData> in_DataList)
 		{
 			List<string> atsStr = new List<string>();
-			CDrvSpecStrData DataStr;
-			List<CDrvSpecStrData>.Enumerator DateStrEnum = in_DataList.GetEnumerator();
-			while (DateStrEnum.MoveNext())
+			foreach (CDrvSpecStrData DataStr in in_DataList)
 			{
-				DataStr = DateStrEnum.Current;
 				if (!atsStr.Contains(DataStr.Name)) { atsStr.Add(DataStr.Name); }
 			}
 			return atsStr;
@@ -520,11 +454,8 @@ namespace PICLibV40
 		/// </summary>
 		private static int ToID(string in_Name, List<CDrvSpecStrData> in_DataList)
 		{
-			CDrvSpecStrData temp;
-			List<CDrvSpecStrData>.Enumerator DataEnum = in_DataList.GetEnumerator();
-			while (DataEnum.MoveNext())
+			foreach (CDrvSpecStrData temp in in_DataList)
 			{
-				temp = DataEnum.Current;
 				if (string.Compare(in_Name, temp.Name) == 0)
 				{
 					return temp.ID;
@@ -535,11 +466,8 @@ namespace PICLibV40
 
 		private static string ToName(int in_lId, List<CDrvSpecStrData> in_DataList)
 		{
-			CDrvSpecStrData temp;
-			List<CDrvSpecStrData>.Enumerator DataEnum = in_DataList.GetEnumerator();
-			while (DataEnum.MoveNext())
+			foreach (CDrvSpecStrData temp in in_DataList)
 			{
-				temp = DataEnum.Current;
 				if (in_lId == temp.ID)
 				{
 					return temp.Name;

@@ -14,12 +14,12 @@ namespace std
 		/// </summary>
 		public static unsafe void CopyFrom(exception_ptr* destination, exception_ptr* source)
 		{
-			Module1.__ExceptionPtrCopy((void*)destination, (void*)source);
+			Module1.__ExceptionPtrCopy(destination, source);
 		}
 
 		public static unsafe void Destroy(exception_ptr* target)
 		{
-			Module1.__ExceptionPtrDestroy((void*)target);
+			Module1.__ExceptionPtrDestroy(target);
 		}
 	}
 }

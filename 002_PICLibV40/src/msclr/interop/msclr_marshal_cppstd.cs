@@ -12,12 +12,12 @@ namespace msclr.interop
 
 		private void ReleaseOnDispose()
 		{
-			Module1.FreeBuffer((void*)_ptr);
+			Module1.FreeBuffer(_ptr);
 		}
 
 		private void ReleaseOnFinalize()
 		{
-			Module1.FreeBuffer((void*)_ptr);
+			Module1.FreeBuffer(_ptr);
 		}
 
 		protected virtual void Dispose(bool disposing)
@@ -49,8 +49,7 @@ namespace msclr.interop
 		/// </summary>
 		public UnicodeStringHandle(char** _to_object, string _from_object)
 		{
-			IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
-			_ip = ip;
+			_ip = Marshal.StringToHGlobalUni(_from_object);
 			*_to_object = (char*)_ip.ToPointer();
 		}
 
